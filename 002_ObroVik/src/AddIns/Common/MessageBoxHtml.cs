@@ -3,11 +3,16 @@ using System.Windows.Forms;
 using System.Text.RegularExpressions;
 using System.Text;
 
-namespace ObroVik.Addins.Common
+namespace ObroVik.AddIns.Common
 {
     public class MessageBoxHtml
     {
         public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
+        {
+            return Show(null, text, caption, buttons, icon);
+        }
+
+        public static DialogResult Show(IWin32Window owner, string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
         {
             string str = text;
             // Text with no tags is shown unchanged. When tags are present, existing line breaks
@@ -23,7 +28,7 @@ namespace ObroVik.Addins.Common
                 // Every remaining tag is removed without replacement.
                 str = Regex.Replace(str, @"<[^>]+>", string.Empty, RegexOptions.IgnoreCase);
             }
-            return MessageBox.Show(str, caption, buttons, icon);
+            return Messages.Show(owner, str, caption, buttons, icon);
         }
     }
 }

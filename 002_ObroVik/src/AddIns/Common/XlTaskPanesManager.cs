@@ -94,11 +94,11 @@ namespace ObroVik.AddIns.Common {
             return instance;
         }
 
-        internal static void ShowTaskPane(XL.OBDELIXExcelTaskPanesCollectionItem item, bool visibility)
+        internal static void ShowTaskPane(ObroVik.XL.OBDELIXExcelTaskPanesCollectionItem item, bool visibility)
         {
             if (item != null)
             {
-                var tp = (XL.OBDELIXExcelTaskPane)item.TaskPaneInstance;
+                var tp = (ObroVik.XL.OBDELIXExcelTaskPane)item.TaskPaneInstance;
                 if (tp != null)
                 {
                     // An existing pane is shown and activated only when it is not already active,

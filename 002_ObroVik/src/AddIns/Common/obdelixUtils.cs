@@ -3,17 +3,17 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 
-namespace ObroVik.Addins.Common
+namespace ObroVik.AddIns.Common
 {
     public static class obdelixUtils
     {
         /// <summary>
-        /// Returns the remaining reference count, or 0 for null, so it can be called on variables
-        /// that were never assigned.
+        /// Returns the remaining reference count, or 0 for null or an object that is not a COM
+        /// object, so it can be called on variables that were never assigned.
         /// </summary>
         public static int ReleaseComObject(object o)
         {
-            if (o != null)
+            if (o != null && Marshal.IsComObject(o))
                 return Marshal.ReleaseComObject(o);
 
             return 0;

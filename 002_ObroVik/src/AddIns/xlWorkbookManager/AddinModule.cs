@@ -53,6 +53,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
 
             // The manager receives this module before the version check, because CreateCommandBar
             // needs it.
+            RegistryKey = Consts.OptionsKey;
             manager = new AddinManager(this);
 
             RegisterForAllUsers = false;

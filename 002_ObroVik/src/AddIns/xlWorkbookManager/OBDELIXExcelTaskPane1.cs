@@ -16,7 +16,9 @@ using ObroVik.MSO;
 using ObroVik.AddIns.Templates;
 using ObroVik.AddIns.xlWorkbookManager;
 using ObroVik.AddIns.Common.XL;
-using ObroVik.Addins.Common;
+using ObroVik.AddIns.Common;
+using Excel = Microsoft.Office.Interop.Excel;
+using Office = Microsoft.Office.Core;
 using DevExpress.Utils;
 
 namespace ObroVik.AddIns.xlWorkbookManager
@@ -139,16 +141,15 @@ namespace ObroVik.AddIns.xlWorkbookManager
 
 		public OBDELIXExcelTaskPane1()
 		{
-			DevExpress.Skins.SkinManager.Default.RegisterAssembly(typeof(DevExpress.UserSkins.AblebitsSP).Assembly);
+			DevExpress.Skins.SkinManager.Default.RegisterAssembly(typeof(DevExpress.UserSkins.ABSkin2015).Assembly);
 			InitializeComponent();
-			this.AddIn.ChangeSkinStyle(AddinModule.CurrentInstance.OfficeColorScheme);
 			this.InitControls();
 			// Activate is a non-public member of the bar manager, so it is called through
 			// reflection. This gives the pane's bars keyboard and shortcut handling while it is
 			// hosted in Excel.
-			this.taskPaneTemplate1.addinBarManager.GetType().InvokeMember("Activate",
+			this.taskPaneTemplate1.AddinBarManager.GetType().InvokeMember("Activate",
 			   BindingFlags.NonPublic | BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Instance,
-			   null, this.taskPaneTemplate1.addinBarManager, null);
+			   null, this.taskPaneTemplate1.AddinBarManager, null);
 			Reg = new obdelixRegistry(this.AddIn.RegistryKey);
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(OBDELIXExcelTaskPane1));
 			trLeft.Painter.NodeDragImages.Images.Clear();
@@ -588,7 +589,7 @@ namespace ObroVik.AddIns.xlWorkbookManager
 				}
 				finally
 				{
-					Marshal.ReleaseComObject(workbooks);
+					ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbooks);
 				}
 			}
 			return fRetVal;
@@ -606,7 +607,7 @@ namespace ObroVik.AddIns.xlWorkbookManager
 				}
 				finally
 				{
-					Marshal.ReleaseComObject(workbooks);
+					ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbooks);
 				}
 			}
 			return result;
@@ -614,7 +615,39 @@ namespace ObroVik.AddIns.xlWorkbookManager
 
 		void OBDELIXExcelTaskPane1_Load(object sender, EventArgs e)
 		{
-			this.AddIn.ChangeSkinStyle(AddinModule.CurrentInstance.OfficeColorScheme);
+		}
+
+		/// <summary>
+		/// Rebuilds the tree from Excel: a node for each open workbook, holding its sheets. With
+		/// Wb given, only the sheets of that workbook are read again.
+		/// </summary>
+		public void GetAppContents(Excel._Workbook Wb, bool dragDrop)
+		{
+			trLeft.BeginUpdate();
+			try
+			{
+				if (Wb != null) { GetWorkBookSheets(Wb); return; }
+				trLeft.ClearNodes();
+				Excel.Workbooks workbooks = ((Excel._Application)this.ExcelAppObj).Workbooks;
+				try
+				{
+					for (int i = 1; i <= workbooks.Count; i++)
+					{
+						Excel._Workbook book = workbooks.get_Item(i);
+						trLeft.AppendNode(new object[] { book.Name, null }, null).StateImageIndex = 0;
+						GetWorkBookSheets(book);
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(book);
+					}
+				}
+				finally
+				{
+					ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbooks);
+				}
+			}
+			finally
+			{
+				trLeft.EndUpdate();
+			}
 		}
 
 		/// <summary>
@@ -725,7 +758,7 @@ namespace ObroVik.AddIns.xlWorkbookManager
 									}
 									finally
 									{
-										Marshal.ReleaseComObject(SheetIndex);
+										ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(SheetIndex);
 									}
 								}
 
@@ -733,7 +766,7 @@ namespace ObroVik.AddIns.xlWorkbookManager
 						}
 						finally
 						{
-							Marshal.ReleaseComObject(sheets);
+							ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(sheets);
 						}
                     }
 					curNode.ExpandAll();
@@ -794,14 +827,14 @@ namespace ObroVik.AddIns.xlWorkbookManager
 							}
 							finally
 							{
-								Marshal.ReleaseComObject(file);
+								ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(file);
 							}
 						}
 					}
 				}
 				finally
 				{
-					Marshal.ReleaseComObject(files);
+					ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(files);
 				}
 			}
 			bool needReplace = true;
@@ -904,7 +937,7 @@ namespace ObroVik.AddIns.xlWorkbookManager
 						}
 						finally
 						{
-							Marshal.ReleaseComObject(workbooks);
+							ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbooks);
 						}
 					}
 				}
@@ -935,9 +968,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 		{
 			if (e.WParam == (IntPtr)1)
 			{
-				this.taskPaneTemplate1.addinBarManager.GetType().InvokeMember("Activate",
+				this.taskPaneTemplate1.AddinBarManager.GetType().InvokeMember("Activate",
 				   BindingFlags.NonPublic | BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Instance,
-				   null, this.taskPaneTemplate1.addinBarManager, null);
+				   null, this.taskPaneTemplate1.AddinBarManager, null);
 			}
 			OBDELIXPostMessageReceived -= new OBDELIXPostMessageReceivedEventHandler(OnPostMessageReceived);
 		}
@@ -985,9 +1018,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 				this.barBtSortZA.Enabled = true;
 			}
 			this.Activate();
-			this.taskPaneTemplate1.addinBarManager.GetType().InvokeMember("Activate",
+			this.taskPaneTemplate1.AddinBarManager.GetType().InvokeMember("Activate",
 			   BindingFlags.NonPublic | BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Instance,
-			   null, this.taskPaneTemplate1.addinBarManager, null);
+			   null, this.taskPaneTemplate1.AddinBarManager, null);
 			if (!this.trLeft.Focused)
 			{
 				this.trLeft.Focus();
@@ -996,9 +1029,6 @@ namespace ObroVik.AddIns.xlWorkbookManager
 
 		private void OBDELIXExcelTaskPane1_OBDELIXCloseButtonClick(object sender, ObroVik.XL.OBDELIXCloseButtonClickEventArgs e)
 		{
-			this.AddIn.obdelixCommandBarButton1.State = OBDELIXMsoButtonState.obdelixMsoButtonUp;
-			this.AddIn.obdelixCommandBarButton2.State = OBDELIXMsoButtonState.obdelixMsoButtonUp;
-			this.AddIn.obdelixRibbonButton1.Pressed = false;
 			Reg = new obdelixRegistry(this.AddIn.RegistryKey);
 			Reg.ItemVisible = false;
 		}
@@ -1016,8 +1046,8 @@ namespace ObroVik.AddIns.xlWorkbookManager
 				finally
 				{
 					if (newWorkbook != null)
-						Marshal.ReleaseComObject(newWorkbook);
-					Marshal.ReleaseComObject(workbooks);
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(newWorkbook);
+					ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbooks);
 					trLeft.Focus();
 				}
 			}
@@ -1090,9 +1120,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 														{
 															if (newWSheet != null)
 															{
-																Marshal.ReleaseComObject(newWSheet);
+																ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(newWSheet);
 															}
-															Marshal.ReleaseComObject(worksheets);
+															ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(worksheets);
 														}
 
 													}
@@ -1137,17 +1167,17 @@ namespace ObroVik.AddIns.xlWorkbookManager
 														{
 															if (newSheet != null)
 															{
-																Marshal.ReleaseComObject(newSheet);
+																ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(newSheet);
 															}
 															if (dialog != null)
 															{
-																Marshal.ReleaseComObject(dialog);
+																ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(dialog);
 															}
 															if (dialogs != null)
 															{
-																Marshal.ReleaseComObject(dialogs);
+																ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(dialogs);
 															}
-															Marshal.ReleaseComObject(NewSheets);
+															ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(NewSheets);
 														}
 													}
 													break;
@@ -1174,9 +1204,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 														{
 															if (newMacroSheet != null)
 															{
-																Marshal.ReleaseComObject(newMacroSheet);
+																ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(newMacroSheet);
 															}
-															Marshal.ReleaseComObject(macroSheets);
+															ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(macroSheets);
 														}
 													}
 													break;
@@ -1203,9 +1233,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 														{
 															if (newIntMacroSheet != null)
 															{
-																Marshal.ReleaseComObject(newIntMacroSheet);
+																ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(newIntMacroSheet);
 															}
-															Marshal.ReleaseComObject(intMacroSheets);
+															ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(intMacroSheets);
 														}
 
 													}
@@ -1232,9 +1262,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 														{
 															if (newDialogSheet != null)
 															{
-																Marshal.ReleaseComObject(newDialogSheet);
+																ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(newDialogSheet);
 															}
-															Marshal.ReleaseComObject(dialogSheets);
+															ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(dialogSheets);
 														}
 													}
 													break;
@@ -1244,21 +1274,21 @@ namespace ObroVik.AddIns.xlWorkbookManager
 										{
 											if (before != null)
 											{
-												Marshal.ReleaseComObject(before);
+												ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(before);
 											}
-											Marshal.ReleaseComObject(sheets);
+											ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(sheets);
 										}
 									}
 								}
 								finally
 								{
-									Marshal.ReleaseComObject(workbook);
+									ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbook);
 								}
 							}
 						}
 						finally
 						{
-							Marshal.ReleaseComObject(workbooks);
+							ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbooks);
 						}
 					}
 				}
@@ -1370,40 +1400,40 @@ namespace ObroVik.AddIns.xlWorkbookManager
 			{
 				if (workbooks != null)
 				{
-					Marshal.ReleaseComObject(workbooks);
+					ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbooks);
 				}
 				if (newWorkbook != null)
 				{
-					Marshal.ReleaseComObject(newWorkbook);
+					ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(newWorkbook);
 				}
 				if (sheets != null)
 				{
-					Marshal.ReleaseComObject(sheets);
+					ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(sheets);
 				}
 				if (newSheet != null)
 				{
-					Marshal.ReleaseComObject(newSheet);
+					ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(newSheet);
 				}
 				if (range != null)
 				{
-					Marshal.ReleaseComObject(range);
+					ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(range);
 				}
 				if (valueRange != null)
 				{
-					Marshal.ReleaseComObject(valueRange);
+					ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(valueRange);
 				}
 				if (resultRange != null)
 				{
-					Marshal.ReleaseComObject(resultRange);
+					ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(resultRange);
 				}
 			}
 		}
 
 		/// <summary>
 		/// Runs delete or close (Tag "500"), unhide ("510"), hide ("520") and very hidden ("530")
-		/// on the selection. Handlers for Excel SheetActivate and for tree focus and selection are
-		/// detached while it works, so the changes it makes do not start more handling; the finally
-		/// block always attaches them again.
+		/// on the selection. The tree's focus and selection handlers are detached while it works,
+		/// so the changes it makes do not start more handling; the finally block always attaches
+		/// them again.
 		/// </summary>
 		private void barBtCommonMnu_ItemClick(object sender, ItemClickEventArgs e)
 		{
@@ -1414,7 +1444,6 @@ namespace ObroVik.AddIns.xlWorkbookManager
 				// While dosort is true, other handlers can tell that the tree is being changed by
 				// this pane.
 				dosort = true;
-				AddIn.obdelixExcelEvents.SheetActivate -= new OBDELIXHostActiveObject_EventHandler(AddIn.obdelixExcelEvents_SheetActivate);
 				trLeft.FocusedNodeChanged -= new FocusedNodeChangedEventHandler(this.trLeft_FocusedNodeChanged);
 				trLeft.SelectionChanged -= new System.EventHandler(this.trLeft_SelectionChanged);
 				TreeListNode SheetItem;
@@ -1514,9 +1543,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 														{
 															if (DelSheet != null)
 															{
-																Marshal.ReleaseComObject(DelSheet);
+																ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(DelSheet);
 															}
-															Marshal.ReleaseComObject(sheets);
+															ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(sheets);
 														}
 													}
 												}
@@ -1577,9 +1606,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 												{
 													if (unHidSheet != null)
 													{
-														Marshal.ReleaseComObject(unHidSheet);
+														ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(unHidSheet);
 													}
-													Marshal.ReleaseComObject(sheets);
+													ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(sheets);
 												}
 											}
 										}
@@ -1612,9 +1641,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 													{
 														if (unHidSheet != null)
 														{
-															Marshal.ReleaseComObject(unHidSheet);
+															ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(unHidSheet);
 														}
-														Marshal.ReleaseComObject(sheets);
+														ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(sheets);
 													}
 												}
 											}
@@ -1655,9 +1684,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 													{
 														if (HidSheet != null)
 														{
-															Marshal.ReleaseComObject(HidSheet);
+															ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(HidSheet);
 														}
-														Marshal.ReleaseComObject(sheets);
+														ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(sheets);
 													}
 												}
 											}
@@ -1683,9 +1712,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 													{
 														if (HidSheet != null)
 														{
-															Marshal.ReleaseComObject(HidSheet);
+															ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(HidSheet);
 														}
-														Marshal.ReleaseComObject(sheets);
+														ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(sheets);
 													}
 												}
 											}
@@ -1739,9 +1768,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 													{
 														if (HidSheet != null)
 														{
-															Marshal.ReleaseComObject(HidSheet);
+															ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(HidSheet);
 														}
-														Marshal.ReleaseComObject(sheets);
+														ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(sheets);
 													}
 												}
 											}
@@ -1767,9 +1796,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 													{
 														if (HidSheet != null)
 														{
-															Marshal.ReleaseComObject(HidSheet);
+															ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(HidSheet);
 														}
-														Marshal.ReleaseComObject(sheets);
+														ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(sheets);
 													}
 												}
 											}
@@ -1796,9 +1825,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 					// workbooks taken inside the loops are left for the garbage collector.
 					if (workbook != null)
 					{
-						Marshal.ReleaseComObject(workbook);
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbook);
 					}
-					Marshal.ReleaseComObject(workbooks);
+					ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbooks);
 				}
 			}
 			finally
@@ -1808,7 +1837,6 @@ namespace ObroVik.AddIns.xlWorkbookManager
 				dosort = false;
 				trLeft.SelectionChanged += new System.EventHandler(this.trLeft_SelectionChanged);
 				trLeft.FocusedNodeChanged += new FocusedNodeChangedEventHandler(this.trLeft_FocusedNodeChanged);
-				AddIn.obdelixExcelEvents.SheetActivate += new OBDELIXHostActiveObject_EventHandler(AddIn.obdelixExcelEvents_SheetActivate);
 				trLeft.EndUpdate();
 				((Excel._Application)this.ExcelAppObj).ScreenUpdating = true;
 				trLeft.Focus();
@@ -2139,21 +2167,21 @@ namespace ObroVik.AddIns.xlWorkbookManager
 							{
 								if (sheet != null)
 								{
-									Marshal.ReleaseComObject(sheet);
+									ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(sheet);
 								}
 								if (beforeSheet != null)
 								{
-									Marshal.ReleaseComObject(beforeSheet);
+									ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(beforeSheet);
 								}
 								if (sheets != null)
 								{
-									Marshal.ReleaseComObject(sheets);
+									ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(sheets);
 								}
 								if (workbook != null)
 								{
-									Marshal.ReleaseComObject(workbook);
+									ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbook);
 								}
-								Marshal.ReleaseComObject(workbooks);
+								ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbooks);
 							}
 						}
 					}
@@ -2167,9 +2195,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 				{
 					if (firstSheet != null)
 					{
-						Marshal.ReleaseComObject(firstSheet);
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(firstSheet);
 					}
-					Marshal.ReleaseComObject(vBook);
+					ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(vBook);
 					((Excel._Application)ExcelAppObj).ScreenUpdating = true;
 				}
 			}
@@ -2319,9 +2347,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 					{
 						if (dialog != null)
 						{
-							Marshal.ReleaseComObject(dialog);
+							ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(dialog);
 						}
-						Marshal.ReleaseComObject(dialogs);
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(dialogs);
 					}
 				}
 				trLeft.Focus();
@@ -2330,9 +2358,8 @@ namespace ObroVik.AddIns.xlWorkbookManager
 		}
 
 		/// <summary>
-		/// Saves every workbook that has a selected node, using FillMultiSelectArray. The add-in's
-		/// WorkbookAfterSave handler is detached around each save, so these saves do not start it.
-		/// Errors are swallowed.
+		/// Saves every workbook that has a selected node, using FillMultiSelectArray. Errors are
+		/// swallowed.
 		/// </summary>
 		private void barBtSave_ItemClick(object sender, ItemClickEventArgs e)
 		{
@@ -2349,17 +2376,15 @@ namespace ObroVik.AddIns.xlWorkbookManager
 						{
 							try
 							{
-								AddIn.obdelixExcelEvents.WorkbookAfterSave -= new OBDELIXExcelWorkbookAfterSave_EventHandler(AddIn.obdelixExcelEvents_WorkbookAfterSave);
 								vBook = workbooks.get_Item(SaveItem.GetValue(0).ToString());
 								vBook.Save();
 							}
 							finally
 							{
-								AddIn.obdelixExcelEvents.WorkbookAfterSave += new OBDELIXExcelWorkbookAfterSave_EventHandler(AddIn.obdelixExcelEvents_WorkbookAfterSave);
-								Marshal.ReleaseComObject(workbooks);
+								ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbooks);
 								if (vBook != null)
 								{
-									Marshal.ReleaseComObject(vBook);
+									ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(vBook);
 								}
 							}
 						}
@@ -2456,9 +2481,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 					{
 						if (dialog != null)
 						{
-							Marshal.ReleaseComObject(dialog);
+							ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(dialog);
 						}
-						Marshal.ReleaseComObject(dialogs);
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(dialogs);
 						trLeft.Focus();
 					}
 				}
@@ -2488,9 +2513,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 					{
 						if (dialog != null)
 						{
-							Marshal.ReleaseComObject(dialog);
+							ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(dialog);
 						}
-						Marshal.ReleaseComObject(dialogs);
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(dialogs);
 						trLeft.Focus();
 					}
 				}
@@ -2531,9 +2556,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 					{
 						if (dialog != null)
 						{
-							Marshal.ReleaseComObject(dialog);
+							ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(dialog);
 						}
-						Marshal.ReleaseComObject(dialogs);
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(dialogs);
 					}
 				}
 			}
@@ -2684,17 +2709,17 @@ namespace ObroVik.AddIns.xlWorkbookManager
 				{
 					if (currSheet != null)
 					{
-						Marshal.ReleaseComObject(currSheet);
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(currSheet);
 					}
 					if (sheets != null)
 					{
-						Marshal.ReleaseComObject(sheets);
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(sheets);
 					}
 					if (workbook != null)
 					{
-						Marshal.ReleaseComObject(workbook);
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbook);
 					}
-					Marshal.ReleaseComObject(workbooks);
+					ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbooks);
 				}
 			}
 		}
@@ -2779,7 +2804,7 @@ namespace ObroVik.AddIns.xlWorkbookManager
 					this.GetAppContents(null, true);
 					this.dosort = false;
 					AddIn.ExcelApp.ScreenUpdating = true;
-					Marshal.ReleaseComObject(workbooks);
+					ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbooks);
 				}
 			}
 			trLeft.Focus();
@@ -2874,33 +2899,33 @@ namespace ObroVik.AddIns.xlWorkbookManager
 				{
 					if (lastSheetSelect != null)
 					{
-						Marshal.ReleaseComObject(lastSheetSelect);
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(lastSheetSelect);
 					}
 					if (afterSheet != null)
 					{
-						Marshal.ReleaseComObject(afterSheet);
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(afterSheet);
 					}
 					if (beforSheet != null)
 					{
-						Marshal.ReleaseComObject(beforSheet);
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(beforSheet);
 					}
 					if (dragSheet != null)
 					{
-						Marshal.ReleaseComObject(dragSheet);
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(dragSheet);
 					}
 					if (targetSheets != null)
 					{
-						Marshal.ReleaseComObject(targetSheets);
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(targetSheets);
 					}
 					if (sheets != null)
 					{
-						Marshal.ReleaseComObject(sheets);
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(sheets);
 					}
 					if (targetWbookCopied != null)
 					{
-						Marshal.ReleaseComObject(targetWbookCopied);
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(targetWbookCopied);
 					}
-					Marshal.ReleaseComObject(workbook);
+					ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbook);
 				}
 			}
 		}
@@ -3079,10 +3104,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 		}
 
 		/// <summary>
-		/// Activates in Excel the workbook or sheet that the focused node points to. The Excel
-		/// WorkbookActivate handler is detached meanwhile, so this activation does not call back
-		/// into the pane. Any failure rebuilds the tree, because a failure means the tree no longer
-		/// matches Excel.
+		/// Activates in Excel the workbook or sheet that the focused node points to; dosort tells
+		/// the pane's other handlers meanwhile that the change is its own. Any failure rebuilds the
+		/// tree, because a failure means the tree no longer matches Excel.
 		/// </summary>
 		private void FocusedNodeChanged()
 		{
@@ -3093,7 +3117,6 @@ namespace ObroVik.AddIns.xlWorkbookManager
 					try
 					{
 						this.dosort = true;
-						AddIn.obdelixExcelEvents.WorkbookActivate -= new OBDELIXHostActiveObject_EventHandler(AddIn.obdelixExcelEvents_WorkbookActivate);
 						TreeListNode Item = trLeft.FocusedNode;
 						Excel._Workbook workbook = null;
 						Excel.Sheets sheets = null;
@@ -3121,24 +3144,23 @@ namespace ObroVik.AddIns.xlWorkbookManager
 							{
 								if (nameItem != null)
 								{
-									Marshal.ReleaseComObject(nameItem);
+									ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(nameItem);
 								}
 								if (sheets != null)
 								{
-									Marshal.ReleaseComObject(sheets);
+									ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(sheets);
 								}
 								if (workbook != null)
 								{
-									Marshal.ReleaseComObject(workbook);
+									ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbook);
 								}
-								Marshal.ReleaseComObject(workbooks);
+								ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbooks);
 							}
 						}
 					}
 					finally
 					{
 						this.dosort = false;
-						AddIn.obdelixExcelEvents.WorkbookActivate += new OBDELIXHostActiveObject_EventHandler(AddIn.obdelixExcelEvents_WorkbookActivate);
 					}
 				}
 				trLeft.Focus();
@@ -3177,9 +3199,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 						GetAppContents(null, false);
 						if (workbook != null)
 						{
-							Marshal.ReleaseComObject(workbook);
+							ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbook);
 						}
-						Marshal.ReleaseComObject(workbooks);
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbooks);
 					}
 				}
 			}
@@ -3213,16 +3235,13 @@ namespace ObroVik.AddIns.xlWorkbookManager
 				if (ti.ShowAboutForm(false) == System.Windows.Forms.DialogResult.Abort)
 				{
 					this.Close();
-					AddIn.obdelixRibbonButton1.Pressed = false;
-					AddIn.obdelixCommandBarButton1.State = OBDELIXMsoButtonState.obdelixMsoButtonUp;
-					AddIn.obdelixCommandBarButton2.State = OBDELIXMsoButtonState.obdelixMsoButtonUp;
 				}
 			}
 		}
 
 		private void taskPaneTemplate1_ObdelixHelpClick(object sender, System.EventArgs e)
 		{
-            obdelixHtmlHelp.ShowHelp(Path.Combine(ObroVik.Addins.Common.obdelixUtils.GetAppDirectory(), Path.GetFileName("Help.chm")));
+            obdelixHtmlHelp.ShowHelp(Consts.HelpFilename);
 		}
 
 		private void taskPaneTemplate1_ObdelixSupportClick(object sender, System.EventArgs e)
@@ -3238,7 +3257,7 @@ namespace ObroVik.AddIns.xlWorkbookManager
 		{
 			using (ObdelixThreadInfo ti = new ObdelixThreadInfo())
 			{
-                string helpFilename = Path.Combine(ObroVik.AddIns.Common.XL.obdelixUtils.GetAppDirectory(), Path.GetFileName("Help.chm"));
+                string helpFilename = Consts.HelpFilename;
                 if (ti.AppObject.Method2("Workbook Manager for Microsoft Excel", helpFilename, "Excel"))
                 {
                     this.taskPaneTemplate1.ShowActivateButton = BarItemVisibility.Never;

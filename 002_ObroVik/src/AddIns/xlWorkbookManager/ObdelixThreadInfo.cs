@@ -6,18 +6,20 @@ using ObroVik.AddIns.Templates;
 using ObroVik.AddIns.Common.XL;
 using ObroVik.AddIns.Common.Windows;
 using System.Drawing;
-using ObroVik.AddIns;
+using ObroVik.AddIns.xlWorkbookManager;
 using System.IO;
 
-namespace ObroVik.AddIns.xlWorkbookManager
+namespace ObroVik.AddIns.Common
 {
     /// <summary>
-    /// Wraps the licensing object and exposes its status. When construction fails, every status
-    /// property reads as not registered, not activated and zero trial days, so callers need no null
-    /// checks.
+    /// Wraps the licensing object of the type the properties name and exposes its status. When
+    /// construction fails, every status property reads as not registered, not activated and zero
+    /// trial days, so callers need no null checks.
     /// </summary>
-    internal class ObdelixThreadInfo : IDisposable
+    public class ObdelixThreadInfo : IDisposable
     {
+        internal ObdelixThreadInfoProperties Properties { get; private set; }
+
         private ObdelixWMThread.ObdelixWMThreadClass appObject;
         internal ObdelixWMThread.ObdelixWMThreadClass AppObject
         {
@@ -42,13 +44,16 @@ namespace ObroVik.AddIns.xlWorkbookManager
             get { return ((appObject != null) ? appObject.Property7 : 0); }
         }
 
-        internal ObdelixThreadInfo()
+        internal ObdelixThreadInfo() : this(Consts.GetThreadInfoProperties()) { }
+
+        public ObdelixThreadInfo(ObdelixThreadInfoProperties properties)
         {
-            try { appObject = new ObdelixWMThread.ObdelixWMThreadClass(); }
+            Properties = properties;
+            try { appObject = (ObdelixWMThread.ObdelixWMThreadClass)Activator.CreateInstance(properties.ThreadType); }
             catch { MessageBox.Show(Consts.msgObdelixThreadError, "Workbook  Manager for Microsoft  Excel", MessageBoxButtons.OK, MessageBoxIcon.Error); appObject = null; }
             // Method1 runs only when construction succeeded. If construction threw, the user has
             // already seen the error box, and the add-in continues with appObject null.
-            if (appObject != null) { appObject.Method1("Add-in Express\\Workbook Manager", "EWBM2"); }
+            if (appObject != null) { appObject.Method1(properties.ProductProtKey, properties.ProductKeyPrefix); }
         }
 
         void IDisposable.Dispose()
@@ -58,15 +63,16 @@ namespace ObroVik.AddIns.xlWorkbookManager
             if (appObject != null)
             {
                 appObject.Method3();
-                Marshal.ReleaseComObject((object)appObject);
+                obdelixUtils.ReleaseComObject(appObject);
             }
         }
 
-       internal string GenerateSupportMail()
+       public string GenerateSupportMail(string productFullName = null)
        {
-           // An empty add-in name falls back to the plain product name. Otherwise the text reads
-           // as the enterprise name followed by the add-in name in parentheses.
-           string sMsgPartProduct = ((Consts.ProductAddinName.Length > 0)) ? Consts.ProductEneteprisenName + " (" + Consts.ProductAddinName + ")" : Consts.ProductName;
+           // A given product name is used as it is. Else an empty add-in name falls back to the
+           // plain product name, and otherwise the text reads as the enterprise name followed by
+           // the add-in name in parentheses.
+           string sMsgPartProduct = productFullName ?? (((Consts.ProductAddinName.Length > 0)) ? Consts.ProductEneteprisenName + " (" + Consts.ProductAddinName + ")" : Consts.ProductName);
            string sMail = String.Empty;
 
            Assembly curAssm = Assembly.GetExecutingAssembly();
@@ -76,13 +82,12 @@ namespace ObroVik.AddIns.xlWorkbookManager
            // is indexed by this bool.
            bool bActVersion = ActivatedVersion;
 
-           // The subject and body are escaped separately with EscapeUriString, and it does not
-           // escape '&' or '?'. A product name containing either character would split the mailto
-           // query.
+           // The subject and body are escaped separately, '&' and '?' included, so they can't
+           // split the mailto query.
            sMail = string.Format("mailto:{0}?subject={1}&body={2}",
                Consts.ProductSupportMail,
-               Uri.EscapeUriString(string.Format("{0} version {1}/{2}", sMsgPartProduct, strVer + Consts.RegSuffixes[bActVersion], obdelixExcelUtils.Application.ProductVersion)),
-               Uri.EscapeUriString(string.Format("{0} ({1})\n{2}{3} ({4}) {5}, {6}Locale - {7}\n{8}, User locale - {9}",
+               Uri.EscapeDataString(string.Format("{0} version {1}/{2}", sMsgPartProduct, strVer + Consts.RegSuffixes[bActVersion], obdelixExcelUtils.Application.ProductVersion)),
+               Uri.EscapeDataString(string.Format("{0} ({1})\n{2}{3} ({4}) {5}, {6}Locale - {7}\n{8}, User locale - {9}",
                    sMsgPartProduct,
                    strVer + Consts.RegSuffixes[bActVersion],
                    obdelixExcelUtils.Application.ProductName,
@@ -153,13 +158,14 @@ namespace ObroVik.AddIns.xlWorkbookManager
             return res;
         }
 
-        internal DialogResult ShowAboutForm(bool office2013)
+        public DialogResult ShowAboutForm(bool topMost, bool office2013 = false)
         {
             Assembly curAssm = Assembly.GetExecutingAssembly();
             string strVer = curAssm.GetName().Version.ToString();
 
             RegistratorInfo rInfo = new RegistratorInfo("IxneNex.com Workbook  Manager for Microsoft  Excel", GenerateSupportMail(), "http://www.ixnenex.example/excel-worksheets-manager-addins/index.php?r1=visitsite&r2=explorer&r3=about", "http://www.ixnenex.example/purchase/index.php?r1=purchase&r2=explorer&r3=about", strVer, Consts.HelpFilename, appObject, null);
             aboutForm frmAbout = new aboutForm(rInfo, office2013);
+            frmAbout.TopMost = topMost;
             DialogResult res = frmAbout.ShowDialog();
             if (frmAbout != null)
             {
@@ -167,6 +173,12 @@ namespace ObroVik.AddIns.xlWorkbookManager
                 frmAbout = null;
             }
             return res;
+        }
+
+        /// <summary>Activates the product through the licensing object; false when it refuses.</summary>
+        public bool Method2(string productName, string helpFile, string hostName)
+        {
+            return appObject != null && appObject.Method2(productName, helpFile, hostName);
         }
 
         internal DialogResult ShowTrialForm()

@@ -183,6 +183,20 @@ namespace ObroVik.AddIns.xlWorkbookManager {
     public static class Consts
     {
         public const string OptionsKey = @"Software\Add-in Express\Workbook Manager";
+        public const string msgObdelixThreadError = "The licensing component of Workbook Manager for Microsoft Excel could not be loaded. Please reinstall the add-in.";
+        public const string ProductName = "Workbook Manager for Microsoft Excel";
+        // Empty: this edition is sold on its own, so the support mail names ProductName.
+        public const string ProductAddinName = "";
+        public const string ProductEneteprisenName = "Excel Add-ins Collection";
+        public const string ProductSupportMail = "support@ixnenex.example";
+        public const string ProductUninstallCode = "{B0E29DFA-26EE-47D4-A020-735458A1804B}";
+        /// <summary>
+        /// Version suffix by licence state: "R" for an activated copy, "T" for a trial.
+        /// </summary>
+        public static readonly System.Collections.Generic.Dictionary<bool, string> RegSuffixes =
+            new System.Collections.Generic.Dictionary<bool, string> { { false, "T" }, { true, "R" } };
+        public static readonly string ProductDirectory = ObroVik.AddIns.Common.obdelixUtils.GetAppDirectory();
+        public static readonly string HelpFilename = System.IO.Path.Combine(ProductDirectory, "Help.chm");
 
         /// <summary>
         /// Builds thread info bound to this assembly's strings resources. The third argument is

@@ -524,7 +524,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
         ~WBManagerMainForm() {
             if (excelApp != null)
             {
-                Marshal.ReleaseComObject(excelApp);
+                ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(excelApp);
             }
         }
 
@@ -979,7 +979,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                         try {
                             res = workbooks.Count > 0;
                         } finally {
-                            Marshal.ReleaseComObject(workbooks);
+                            ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbooks);
                         }
                     }
                 }
@@ -996,7 +996,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                         try {
                             res = ((System.Int32)  workbooks.Count);
                         } finally {
-                            Marshal.ReleaseComObject(workbooks);
+                            ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbooks);
                         }
                     }
                 }
@@ -1018,7 +1018,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                         try {
                             CActiveWorkBook = activeWorkbook.Name;
                         } finally {
-                            Marshal.ReleaseComObject(activeWorkbook);
+                            ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(activeWorkbook);
                         }
                     }
 
@@ -1027,7 +1027,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                         try {
                             CActiveWorkSheet = (System.String)activeSheet.GetType().InvokeMember("Name", System.Reflection.BindingFlags.GetProperty, null, activeSheet, null);
                         } finally {
-                            Marshal.ReleaseComObject(activeSheet);
+                            ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(activeSheet);
                         }
                     }
                 }
@@ -1045,12 +1045,12 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                                         TLwb.Tag = WBHidden;
                                     }
                                 } finally {
-                                    Marshal.ReleaseComObject(window);
+                                    ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(window);
                                 }
                                 TLwb.StateImageIndex = 0;
                                 this.GetWorkBookSheets(workbook);
                             } finally {
-                                Marshal.ReleaseComObject(workbook);
+                                ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbook);
                             }
                         }
                     }
@@ -1071,7 +1071,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                             found.Tag = null;
                         }
                     } finally {
-                        Marshal.ReleaseComObject(window);
+                        ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(window);
                     }
                 }
 
@@ -1549,9 +1549,9 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                     } finally {
                         GetAppContents(null, false);
                         if (wb != null) {
-                            Marshal.ReleaseComObject(wb);
+                            ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(wb);
                         }
-                        Marshal.ReleaseComObject(workbooks);
+                        ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbooks);
                     }
                 }
             } else {
@@ -1589,9 +1589,9 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                                 wb.Save();
                             } finally {
                                 CloseXlEvent = false;
-                                Marshal.ReleaseComObject(workbooks);
+                                ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbooks);
                                 if (wb != null) {
-                                    Marshal.ReleaseComObject(wb);
+                                    ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(wb);
                                 }
                             }
                         }
@@ -1621,7 +1621,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
 
                     for (int j = 0; j < UsedRangMultiSelect.Count; j++) {
                         TreeListNode MultiselectNode = UsedRangMultiSelect[j];
-                        if (MultiselectNode != null && MultiselectNode.Tag != this.WBHidden && (MultiselectNode.ParentNode == null || MultiselectNode.ParentNode != WBHidden)) {
+                        if (MultiselectNode != null && MultiselectNode.Tag != this.WBHidden && (MultiselectNode.ParentNode == null || MultiselectNode.ParentNode.Tag != WBHidden)) {
                             if (MultiselectNode.Level == 1) {
                                 if (!MultiselectNode.ParentNode.Selected) {
                                     this.FillSortColumn(MultiselectNode.ParentNode);
@@ -1677,7 +1677,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                             }
                             this.GetAppContents(null, false);
                         } finally {
-                            Marshal.ReleaseComObject(workbooks);
+                            ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbooks);
                         }
                     }
                 } else {
@@ -1700,9 +1700,9 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                   
                 } finally {
                     if (wb != null) {
-                        Marshal.ReleaseComObject(wb);
+                        ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(wb);
                     }
-                    Marshal.ReleaseComObject(workbooks);
+                    ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbooks);
                     trLeft.Focus();
                 }
             }
@@ -1755,7 +1755,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                                 }
                             }
                         } catch (Exception exc) {
-                            ObroVik.AddIns.Common.Messages.ShowWarning(exc.InnerException.Message, Localization.strings.ProductNameShort);
+                            ObroVik.AddIns.Common.Messages.ShowWarning((exc.InnerException ?? exc).Message, Localization.strings.ProductNameShort);
                         }
                     }
                     e.Effect = DragDropEffects.None;
@@ -1765,7 +1765,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                     if ((int)obdelixExcelUtils.Application.appVersion <= 14) {
                         this.ExcelApp.ScreenUpdating = true;
                     }
-                    Marshal.ReleaseComObject(list);
+                    ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(list);
                 }
             }
             trLeft.Focus();
@@ -1801,7 +1801,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                     }
                     if (e.PtClient.Y < (this.trLeft.CalcHitInfo(e.PtClient).Bounds.Top + this.trLeft.CalcHitInfo(e.PtClient).Bounds.Bottom) / 2) {
                         e.ImageIndex = 0;
-                        index = (int)DropTarget.Above;
+                        index = (int)DropTarget.Below;
                     }
                 }
                 this.dropTarget = (DropTarget)index;

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Excel = Microsoft.Office.Interop.Excel;
 
-namespace ObroVik.Addins.Common.XL
+namespace ObroVik.AddIns.Common.XL
 {
     /// <summary>
     /// Splits a range into consecutive blocks of RowsPerBlock rows; the last block holds any

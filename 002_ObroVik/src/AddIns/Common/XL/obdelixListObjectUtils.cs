@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using Excel = Microsoft.Office.Interop.Excel;
 
-namespace ObroVik.Addins.Common.XL
+namespace ObroVik.AddIns.Common.XL
 {
     /// <summary>
     /// Reaches table members by late binding, so the table is passed as a plain object and each
