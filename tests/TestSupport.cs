@@ -1,0 +1,102 @@
+// Test support: starts the add-in in the example host as Excel would, and answers the modal boxes
+// that the code under test opens, as a person would.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace WorkbookManager.Tests
+{
+    /// <summary>The example host with the add-in loaded; closing it shuts the add-in down.</summary>
+    public sealed class Host : IDisposable
+    {
+        public readonly ExampleHost.HostWindow Window;
+
+        public Host(string version = "16.0")
+        {
+            Window = new ExampleHost.HostWindow(version);
+            Window.Show();
+            Modal.Pump();
+        }
+
+        public Microsoft.Office.Interop.Excel.ApplicationClass App { get { return Window.App; } }
+
+        public ToolStripItem RibbonItem(string caption)
+        {
+            return Window.Ribbon.Items.Cast<ToolStripItem>().First(i => i.Text == caption);
+        }
+
+        public void Dispose()
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f != Window).ToList())
+                form.Close();
+            Window.Close();
+            Window.Dispose();
+            Modal.Pump();
+        }
+    }
+
+    /// <summary>
+    /// Answers the modal boxes opened after <see cref="Answer"/>: each box's texts are kept in
+    /// <see cref="Seen"/> and its button with the next given caption is pressed.
+    /// </summary>
+    public static class Modal
+    {
+        public static readonly List<string> Seen = new List<string>();
+        static readonly Queue<string> answers = new Queue<string>();
+        static Timer timer;
+
+        public static void Answer(params string[] buttons)
+        {
+            Seen.Clear();
+            answers.Clear();
+            foreach (string button in buttons)
+                answers.Enqueue(button);
+            if (timer == null)
+            {
+                timer = new Timer { Interval = 50 };
+                timer.Tick += delegate { Press(); };
+            }
+            timer.Start();
+        }
+
+        static void Press()
+        {
+            Form box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+            if (box == null || answers.Count == 0)
+                return;
+            Seen.Add(box.Text + ": " + string.Join(" ", All(box).OfType<Label>().Select(l => l.Text)));
+            string caption = answers.Dequeue();
+            Button button = All(box).OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == caption);
+            if (button != null)
+                button.PerformClick();
+            else
+                box.Close();
+            if (answers.Count == 0)
+                timer.Stop();
+        }
+
+        static IEnumerable<Control> All(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (Control inner in All(child))
+                    yield return inner;
+            }
+        }
+
+        /// <summary>Lets the windows handle what is waiting, as the message loop would.</summary>
+        public static void Pump()
+        {
+            for (int i = 0; i < 5; i++)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+        }
+    }
+}
