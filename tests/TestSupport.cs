@@ -2,8 +2,13 @@
 // that the code under test opens, as a person would.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using ObroVik.AddIns.Common;
+using ObroVik.AddIns.xlWorkbookManager;
+using ObroVik.XL;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -27,6 +32,28 @@ namespace WorkbookManager.Tests
         public ToolStripItem RibbonItem(string caption)
         {
             return Window.Ribbon.Items.Cast<ToolStripItem>().First(i => i.Text == caption);
+        }
+
+        /// <summary>
+        /// Opens the workbook manager as AddinManager.StartForm does once the licence check has
+        /// passed: a window on Excel 2013 and later, the task pane before.
+        /// </summary>
+        public WBManagerMainForm OpenPane()
+        {
+            AddinManager manager = AddinManager.Getinstance();
+            if (double.Parse(App.Version, CultureInfo.InvariantCulture) > 14)
+            {
+                manager.singleForm = new WBManagerForm();
+                manager.singleForm.Show();
+                Modal.Pump();
+                return manager.singleForm.WBManagerAppForm;
+            }
+            var item = (OBDELIXExcelTaskPanesCollectionItem)typeof(AddinManager)
+                .GetProperty("TaskPaneItem", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+            manager.enableTaskPane = true;
+            XlTaskPanesManager.ShowTaskPane(item, true);
+            Modal.Pump();
+            return ((WBManagerTaskPane)item.TaskPaneInstance).WBManagerPanel;
         }
 
         public void Dispose()
