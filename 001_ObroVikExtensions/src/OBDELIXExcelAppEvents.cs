@@ -3,15 +3,6 @@ using System.ComponentModel;
 using Microsoft.Office.Interop.Excel;
 
 namespace ObroVik.MSO {
-	public class OBDELIXExcelWorkbookAfterSaveEventArgs : EventArgs {
-		public OBDELIXExcelWorkbookAfterSaveEventArgs(object workbook, bool success) {
-			Workbook = workbook;
-			Success = success;
-		}
-		public object Workbook { get; private set; }
-		public bool Success { get; private set; }
-	}
-
 	public class OBDELIXExcelProtectedViewWindowBeforeCloseEventArgs : EventArgs {
 		public OBDELIXExcelProtectedViewWindowBeforeCloseEventArgs(object protectedViewWindow, XlProtectedViewCloseReason reason) {
 			ProtectedViewWindow = protectedViewWindow;
@@ -24,7 +15,7 @@ namespace ObroVik.MSO {
 	}
 
 	public delegate void OBDELIXHostActiveObject_EventHandler(object sender, object hostObj);
-	public delegate void OBDELIXExcelWorkbookAfterSave_EventHandler(object sender, OBDELIXExcelWorkbookAfterSaveEventArgs e);
+	public delegate void OBDELIXExcelWorkbookAfterSave_EventHandler(object sender, object workbook, bool success);
 	public delegate void OBDELIXExcelProtectedViewWindowBeforeClose_EventHandler(object sender, OBDELIXExcelProtectedViewWindowBeforeCloseEventArgs e);
 
 	/// <summary>
@@ -93,7 +84,7 @@ namespace ObroVik.MSO {
 
 		private void OnWorkbookAfterSave(Workbook Wb, bool Success) {
 			if (WorkbookAfterSave != null)
-				WorkbookAfterSave(this, new OBDELIXExcelWorkbookAfterSaveEventArgs(Wb, Success));
+				WorkbookAfterSave(this, Wb, Success);
 		}
 
 		private void OnProtectedViewWindowBeforeClose(ProtectedViewWindow Pvw, XlProtectedViewCloseReason Reason, ref bool Cancel) {

@@ -29,7 +29,7 @@ namespace ObroVik.AddIns.Common
             ProductProtKey = strings.GetString("ProductProtKey");
             ProductKeyPrefix = strings.GetString("ProductKeyPrefix");
             ProductCollectionName = productCollectionName;
-            HelpFilename = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(assembly.Location), "Help.chm");
+            HelpFilename = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(new Uri(assembly.CodeBase).LocalPath), "Help.chm");
         }
     }
 

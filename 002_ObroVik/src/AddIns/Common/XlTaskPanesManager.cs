@@ -70,6 +70,7 @@ namespace ObroVik.AddIns.Common {
                         // Cleared so the FormsManager getter builds a fresh manager if panes are
                         // requested after disposal.
                         formsManager = null;
+                        module = null;
                     }
                     catch (Exception e)
                     {

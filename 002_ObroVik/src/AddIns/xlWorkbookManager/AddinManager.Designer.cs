@@ -231,6 +231,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
     }
     private void module_AddinFinalize(System.Object sender, System.EventArgs e) {
         ObdelixHelper.FormsManager.GetInstance().Dispose();
+        ObroVik.AddIns.Common.XlTaskPanesManager.Dispose();
     }
     
     #region UI controllers handlers

@@ -119,10 +119,6 @@ namespace ObroVik.AddIns.xlWorkbookManager {
             manager.WorkbookRefresh -= this.WorkbookRefresh;
         }
 
-        private void obdelixExcelEvents_WorkbookAfterSave(object sender, ObroVik.MSO.OBDELIXExcelWorkbookAfterSaveEventArgs e) {
-            obdelixExcelEvents_WorkbookAfterSave(sender, e.Workbook, e.Success);
-        }
-
         // Rebuilds the sheet nodes under the workbook node of CurBook: icon by sheet kind, hidden state in Tag and label.
         private void GetWorkBookSheets(Excel._Workbook CurBook) {
             string bookName = CurBook.Name;
