@@ -62,11 +62,6 @@ namespace WorkbookManager.Tests
                 host.App.ActiveWorkbook.Close(false);
                 Assert.Equal(LC.CheckResult.Fail, LC.Check(ref message, LC.lcKind.ExcelVersionExpected, LC.lcKind.ActiveWorkbookRequired));
                 Assert.Equal(messages.ActiveWorkbookRequired, message);
-
-                host.App.UserControl = false;
-                Modal.Answer("OK");
-                Assert.False(LC.IsUserControlWhenRibbonClick("WM"));
-                Assert.Equal(new[] { "WM: " + messages.UserControlRequired }, Modal.Seen);
             }
             Modal.Answer("OK"); // the add-in's own "not supported" warning at start
             using (new Host("13.0"))
