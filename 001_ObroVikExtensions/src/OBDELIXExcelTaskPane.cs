@@ -119,6 +119,9 @@ namespace ObroVik.XL {
 		protected override void SetVisibleCore(bool value) {
 			VisibleState = value;
 			base.SetVisibleCore(value);
+			// A shown pane that hides itself goes with its region, raising OBDELIXAfterTaskPaneHide.
+			if (!value && Item != null)
+				Item.HideTaskPane();
 		}
 
 		internal void DoBeforeTaskPaneShow() {

@@ -172,10 +172,14 @@ namespace Microsoft.Office.Interop.Excel
             if (!File.Exists(full))
                 throw Xl.Com(string.Format("'{0}' could not be found. Check the spelling of the file name, and verify that the file location is correct.", Filename));
             string name = System.IO.Path.GetFileName(full);
+            // A template opens as a new unsaved workbook named after it (Invoice1, Invoice2, ...).
+            bool template = System.IO.Path.GetExtension(full).StartsWith(".xlt", StringComparison.OrdinalIgnoreCase);
+            for (int n = 1; template && (n == 1 || app.Books.Any(b => Xl.Same(b.Name, name))); n++)
+                name = System.IO.Path.GetFileNameWithoutExtension(full) + n;
             if (app.Books.Any(b => Xl.Same(b.Name, name)))
                 throw Xl.Com(string.Format("A document with the name '{0}' is already open. You cannot open two documents with the same name.", name));
             var wb = new WorkbookClass(app);
-            wb.SetName(name, full);
+            wb.SetName(name, template ? null : full);
             XlFile.Load(wb, full);
             app.Books.Add(wb);
             app.RecentFiles.Add(full);
@@ -222,6 +226,8 @@ namespace Microsoft.Office.Interop.Excel
         public static Func<string> AnswerFileName;
         /// <summary>When set, answers the stand-in's own questions (save changes, delete sheet) given their text.</summary>
         public static Func<string, DialogResult> AnswerMessage;
+        /// <summary>When set, answers the dialogs that need a printer or a renderer (page setup, print, chart wizard).</summary>
+        public static Func<XlBuiltInDialog, bool> AnswerDialog;
 
         readonly ApplicationClass app;
         internal Dialogs(ApplicationClass app) { this.app = app; }
@@ -250,7 +256,7 @@ namespace Microsoft.Office.Interop.Excel
         internal Dialog(ApplicationClass app, XlBuiltInDialog kind) { this.app = app; Kind = kind; }
         internal XlBuiltInDialog Kind { get; private set; }
 
-        /// <summary>Open and save ask for a file name and do the work; the rest (page setup, print, chart wizard) need a printer or a renderer and answer true.</summary>
+        /// <summary>Open and save ask for a file name and do the work; the rest (page setup, print, chart wizard) need a printer or a renderer and answer true (or as AnswerDialog says).</summary>
         public bool Show(object Arg1 = null, object Arg2 = null, object Arg3 = null, object Arg4 = null, object Arg5 = null, object Arg6 = null,
             object Arg7 = null, object Arg8 = null, object Arg9 = null, object Arg10 = null, object Arg11 = null, object Arg12 = null,
             object Arg13 = null, object Arg14 = null, object Arg15 = null, object Arg16 = null, object Arg17 = null, object Arg18 = null,
@@ -273,7 +279,7 @@ namespace Microsoft.Office.Interop.Excel
                     wb.SaveAs(file);
                     return true;
                 default:
-                    return true;
+                    return Dialogs.AnswerDialog == null || Dialogs.AnswerDialog(Kind);
             }
         }
     }

@@ -1506,8 +1506,11 @@ namespace ObroVik.AddIns.xlWorkbookManager {
         }
 
         private void edFind_EditValueChanged(object sender, System.EventArgs e) {
+            // The focus passes through the tree while a match is activated: a text still being typed is no search to keep.
+            this.edFind.Leave -= new System.EventHandler(this.edFind_Leave);
             this.FocusedNodeChanged();
             this.edFind.Focus();
+            this.edFind.Leave += new System.EventHandler(this.edFind_Leave);
         }
 
         private void edFind_Leave(object sender, System.EventArgs e) {
@@ -1741,14 +1744,15 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                     }
                     TreeListMultiSelection UsedRangMultiSelect = tl.Selection;
                     for (int j = 0; j < UsedRangMultiSelect.Count; j++) {
-                        dragNode = UsedRangMultiSelect[j];
+                        // Each sheet dropped after a row goes right after it, so those are placed last first.
+                        dragNode = UsedRangMultiSelect[this.dropTarget == DropTarget.Above ? UsedRangMultiSelect.Count - 1 - j : j];
                         try {
                             if (dragNode != null && dragNode.Level == 1 && !dragNode.ParentNode.Selected) {
                                 DoCopyMove(e, dragNode, targetNode, list);
                             }
                             if (dragNode != null && dragNode.Level == 0) {
                                 for (int i = 0; i < dragNode.Nodes.Count; i++) {
-                                    TreeListNode item = dragNode.Nodes[i];
+                                    TreeListNode item = dragNode.Nodes[this.dropTarget == DropTarget.Above ? dragNode.Nodes.Count - 1 - i : i];
                                     if (item != null) {
                                         DoCopyMove(e, item, targetNode, list);
                                     }

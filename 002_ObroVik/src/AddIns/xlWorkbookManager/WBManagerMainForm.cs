@@ -190,7 +190,12 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                             workbook = workbooks[Item.ParentNode.GetValue(0).ToString()];
                             sheets = workbook.Sheets;
                             sheet = sheets[GetNodeSheetName(Item)];
-                            LateBound(sheet, "Activate", BindingFlags.InvokeMethod);
+                            // Excel can't activate a hidden sheet: its workbook is activated, and the node stays selected.
+                            if (Item.Tag == null) {
+                                LateBound(sheet, "Activate", BindingFlags.InvokeMethod);
+                            } else {
+                                workbook.Activate();
+                            }
                         }
                     } finally {
                         this.dosort = false;
