@@ -105,7 +105,6 @@ namespace DevExpress.UserSkins
 {
     // The skin types whose assemblies the add-in registers; they only carry the skin names.
     public class ABSkin2015 { public const string SkinName = "Blue_buttons"; }
-    public class AblebitsSP { public const string SkinName = "AblebitsSP"; }
 }
 
 namespace DevExpress.XtraGrid
