@@ -3,10 +3,8 @@
 // order, the drop position.
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.Utils;
 using DevExpress.XtraBars;
@@ -15,6 +13,7 @@ using DevExpress.XtraTreeList.Nodes;
 using Microsoft.Office.Interop.Excel;
 using ObroVik.AddIns.xlWorkbookManager;
 using Xunit;
+using static WorkbookManager.Tests.Pane;
 
 namespace WorkbookManager.Tests
 {
@@ -49,32 +48,10 @@ namespace WorkbookManager.Tests
             tree = pane.trLeft;
         }
 
-        BarItem Item(string name) { return (BarItem)typeof(WBManagerMainForm).GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(pane); }
-        TreeListNode Node(string book, string sheet = null)
-        {
-            TreeListNode b = tree.Nodes.First(n => (string)n.GetValue(0) == book);
-            return sheet == null ? b : b.Nodes.First(n => ((string)n.GetValue(0)).StartsWith(sheet));
-        }
-        string[] Labels(string book) { return Node(book).Nodes.Select(n => (string)n.GetValue(0)).ToArray(); }
-        string[] Sheets(string book) { return host.App.Workbooks[book].Sheets.Cast<object>().Select(s => ((_Sheet)s).Name).ToArray(); }
-
-        // The point in a node's row, in its upper or lower half.
-        Point At(TreeListNode node, bool lower = false)
-        {
-            tree.MakeNodeVisible(node);
-            for (int y = 0; y < tree.Height; y++)
-            {
-                TreeListHitInfo hit = tree.CalcHitInfo(new Point(60, y));
-                if (hit.Node == node)
-                    return new Point(60, y + (lower ? tree.RowHeight * 3 / 4 : tree.RowHeight / 4));
-            }
-            throw new InvalidOperationException("node not shown");
-        }
-
         // A click on the node; more nodes are then added to the selection as Ctrl+click does.
         void Click(TreeListNode node, params TreeListNode[] more)
         {
-            UserInput.Click(tree, At(node), MouseButtons.Left, 1);
+            Pane.Click(tree, node);
             foreach (TreeListNode n in more)
                 n.Selected = true;
         }
@@ -95,15 +72,15 @@ namespace WorkbookManager.Tests
             Open(new[] { "A", "B" }, new[] { "C" });
             var files = new Queue<string>(new[] { "two.xlsx", "three.xlsx", "sheet.xlsx", "book.xlsx" }.Select(f => Path.Combine(dir, f)));
             Dialogs.AnswerFileName = () => files.Dequeue();
-            Click(Node("Book2", "A"), Node("Book3"));
-            Item("barBtSave").PerformClick();
+            Click(Node(pane, "Book2", "A"), Node(pane, "Book3"));
+            pane.barBtSave.PerformClick();
             Assert.True(File.Exists(Path.Combine(dir, "two.xlsx")) && File.Exists(Path.Combine(dir, "three.xlsx")));
-            Assert.Equal(new[] { "Book1", "two.xlsx", "three.xlsx" }, tree.Nodes.Select(n => (string)n.GetValue(0)));
-            Click(Node("Book1", "Sheet1"));
-            Item("saveAsExecute").PerformClick();
-            Click(Node("three.xlsx"));
-            Item("saveAsExecute").PerformClick();
-            Assert.Equal(new[] { "sheet.xlsx", "two.xlsx", "book.xlsx" }, tree.Nodes.Select(n => (string)n.GetValue(0)));
+            Assert.Equal(new[] { "Book1", "two.xlsx", "three.xlsx" }, Labels(tree.Nodes));
+            Click(Node(pane, "Book1", "Sheet1"));
+            Field<BarItem>(pane, "saveAsExecute").PerformClick();
+            Click(Node(pane, "three.xlsx"));
+            Field<BarItem>(pane, "saveAsExecute").PerformClick();
+            Assert.Equal(new[] { "sheet.xlsx", "two.xlsx", "book.xlsx" }, Labels(tree.Nodes));
             Assert.True(File.Exists(Path.Combine(dir, "book.xlsx")));
         }
 
@@ -111,66 +88,66 @@ namespace WorkbookManager.Tests
         public void RenameInPlaceByButtonF2AndDoubleClick()
         {
             Open(new[] { "Data", "Sheet2" });
-            Click(Node("Book2", "Sheet2"));
-            Item("barBtRename").PerformClick();
+            Click(Node(pane, "Book2", "Sheet2"));
+            pane.barBtRename.PerformClick();
             Rename("Totals", Keys.Enter);
-            Assert.Equal(new[] { "Data", "Totals" }, Sheets("Book2"));
+            Assert.Equal(new[] { "Data", "Totals" }, Names(host.App.Workbooks["Book2"]));
             UserInput.Key(tree, Keys.F2);
             Modal.Answer("OK");
             Rename("Data", Keys.Enter);
             Assert.Contains(Modal.Seen, s => s.Contains("already taken"));
-            Assert.Equal(new[] { "Data", "Totals" }, Labels("Book2"));
-            UserInput.Click(tree, At(Node("Book2")), MouseButtons.Left, 2);
+            Assert.Equal(new[] { "Data", "Totals" }, Labels(Node(pane, "Book2").Nodes));
+            UserInput.Click(tree, At(tree, Node(pane, "Book2")), MouseButtons.Left, 2);
             Rename("Gone", Keys.Escape);
-            Assert.Equal(new[] { "Book1", "Book2" }, tree.Nodes.Select(n => (string)n.GetValue(0)));
-            Click(Node("Book2"));
+            Assert.Equal(new[] { "Book1", "Book2" }, Labels(tree.Nodes));
+            Click(Node(pane, "Book2"));
             UserInput.Key(tree, Keys.F2);
             Rename("Renamed", Keys.Enter);
             string file = host.App.Workbooks["Renamed.xlsx"].FullName;
             Assert.True(File.Exists(file));
             File.Delete(file);
-            Assert.NotNull(Node("Renamed.xlsx"));
+            Assert.NotNull(Node(pane, "Renamed.xlsx"));
         }
 
         [Fact]
         public void DelDeletesSheetsAndClosesWorkbooksButNotTheOnlySheetOrACancelledClose()
         {
             Open(new[] { "A", "B", "C" }, new[] { "D" }, new[] { "E" });
-            Click(Node("Book2", "A"), Node("Book2", "C"));
+            Click(Node(pane, "Book2", "A"), Node(pane, "Book2", "C"));
             UserInput.Key(tree, Keys.Delete);
-            Assert.Equal(new[] { "B" }, Sheets("Book2"));
-            Assert.Equal(new[] { "B" }, Labels("Book2"));
+            Assert.Equal(new[] { "B" }, Names(host.App.Workbooks["Book2"]));
+            Assert.Equal(new[] { "B" }, Labels(Node(pane, "Book2").Nodes));
             Modal.Answer("OK");
             UserInput.Key(tree, Keys.Delete);
             Assert.Contains(Modal.Seen, s => s.Contains("at least one visible"));
-            Assert.Equal(new[] { "B" }, Sheets("Book2"));
+            Assert.Equal(new[] { "B" }, Names(host.App.Workbooks["Book2"]));
             Dialogs.AnswerMessage = text => DialogResult.Cancel;
-            Click(Node("Book3"));
+            Click(Node(pane, "Book3"));
             UserInput.Key(tree, Keys.Delete);
-            Assert.Equal(new[] { "D" }, Labels("Book3"));
+            Assert.Equal(new[] { "D" }, Labels(Node(pane, "Book3").Nodes));
             Dialogs.AnswerMessage = text => DialogResult.No;
-            Click(Node("Book3"), Node("Book4"));
-            Item("barBtDeleteClose").PerformClick();
+            Click(Node(pane, "Book3"), Node(pane, "Book4"));
+            pane.barBtDeleteClose.PerformClick();
             Assert.Equal(new[] { "Book1", "Book2" }, host.App.Workbooks.Cast<Workbook>().Select(b => b.Name));
-            Assert.Equal(new[] { "Book1", "Book2" }, tree.Nodes.Select(n => (string)n.GetValue(0)));
+            Assert.Equal(new[] { "Book1", "Book2" }, Labels(tree.Nodes));
         }
 
         [Fact]
         public void HideUnhideAndVeryHideButNotTheLastVisibleSheet()
         {
             Open(new[] { "A", "B", "C" });
-            Click(Node("Book2", "A"), Node("Book2", "B"));
-            Item("barButtonItem8").PerformClick();
-            Assert.Equal(new[] { "A [Hidden]", "B [Hidden]", "C" }, Labels("Book2"));
-            Click(Node("Book2", "C"));
+            Click(Node(pane, "Book2", "A"), Node(pane, "Book2", "B"));
+            Field<BarItem>(pane, "barButtonItem8").PerformClick();
+            Assert.Equal(new[] { "A [Hidden]", "B [Hidden]", "C" }, Labels(Node(pane, "Book2").Nodes));
+            Click(Node(pane, "Book2", "C"));
             Modal.Answer("OK");
-            Item("barBtVeryHidden").PerformClick();
+            Field<BarItem>(pane, "barBtVeryHidden").PerformClick();
             Assert.Contains(Modal.Seen, s => s.Contains("at least one visible"));
-            Click(Node("Book2", "A"));
-            Item("barButtonItem7").PerformClick();
-            Click(Node("Book2", "A"));
-            Item("barBtVeryHidden").PerformClick();
-            Assert.Equal(new[] { "A [VeryHidden]", "B [Hidden]", "C" }, Labels("Book2"));
+            Click(Node(pane, "Book2", "A"));
+            Field<BarItem>(pane, "barButtonItem7").PerformClick();
+            Click(Node(pane, "Book2", "A"));
+            Field<BarItem>(pane, "barBtVeryHidden").PerformClick();
+            Assert.Equal(new[] { "A [VeryHidden]", "B [Hidden]", "C" }, Labels(Node(pane, "Book2").Nodes));
             Worksheet[] sheets = host.App.Workbooks["Book2"].Sheets.Cast<Worksheet>().ToArray();
             Assert.Equal(new[] { XlSheetVisibility.xlSheetVeryHidden, XlSheetVisibility.xlSheetHidden, XlSheetVisibility.xlSheetVisible }, sheets.Select(s => s.Visible).ToArray());
         }
@@ -179,57 +156,57 @@ namespace WorkbookManager.Tests
         public void SortOrdersTheSheetsOfTheSelectedWorkbooksInTheTreeAndInExcel()
         {
             Open(new[] { "b", "C", "a" }, new[] { "z", "y" }, new[] { "n", "m" });
-            Click(Node("Book2", "b"), Node("Book3"));
-            Item("barBtSortAZ").PerformClick();
-            Assert.Equal(new[] { "a", "b", "C" }, Labels("Book2"));
-            Assert.Equal(new[] { "a", "b", "C" }, Sheets("Book2"));
-            Assert.Equal(new[] { "y", "z" }, Sheets("Book3"));
-            Assert.Equal(new[] { "n", "m" }, Sheets("Book4"));
-            Click(Node("Book2"));
-            Item("barBtSortZA").PerformClick();
-            Assert.Equal(new[] { "C", "b", "a" }, Labels("Book2"));
-            Assert.Equal(new[] { "C", "b", "a" }, Sheets("Book2"));
+            Click(Node(pane, "Book2", "b"), Node(pane, "Book3"));
+            pane.barBtSortAZ.PerformClick();
+            Assert.Equal(new[] { "a", "b", "C" }, Labels(Node(pane, "Book2").Nodes));
+            Assert.Equal(new[] { "a", "b", "C" }, Names(host.App.Workbooks["Book2"]));
+            Assert.Equal(new[] { "y", "z" }, Names(host.App.Workbooks["Book3"]));
+            Assert.Equal(new[] { "n", "m" }, Names(host.App.Workbooks["Book4"]));
+            Click(Node(pane, "Book2"));
+            pane.barBtSortZA.PerformClick();
+            Assert.Equal(new[] { "C", "b", "a" }, Labels(Node(pane, "Book2").Nodes));
+            Assert.Equal(new[] { "C", "b", "a" }, Names(host.App.Workbooks["Book2"]));
         }
 
         DragDropEffects Drag(TreeListNode from, TreeListNode to, bool lower, bool ctrl, params TreeListNode[] more)
         {
             Click(from, more);
-            return UserInput.Drop(tree, new DataObject(from), At(to, lower), ctrl ? 9 : 1, DragDropEffects.Move | DragDropEffects.Copy);
+            return UserInput.Drop(tree, new DataObject(from), At(tree, to, lower), ctrl ? 9 : 1, DragDropEffects.Move | DragDropEffects.Copy);
         }
 
         [Fact]
         public void DragMovesAndCtrlDragCopiesSheetsWithinAndBetweenWorkbooks()
         {
             Open(new[] { "A", "B", "C" }, new[] { "X" });
-            Drag(Node("Book2", "A"), Node("Book2", "C"), true, false);
-            Assert.Equal(new[] { "B", "C", "A" }, Sheets("Book2"));
-            Drag(Node("Book2", "B"), Node("Book3", "X"), false, true);
-            Assert.Equal(new[] { "B", "X" }, Sheets("Book3"));
-            Assert.Equal(new[] { "B", "C", "A" }, Sheets("Book2"));
-            Assert.Equal(new[] { "B", "X" }, Labels("Book3"));
-            Drag(Node("Book3", "X"), Node("Book2", "A"), true, false);
-            Assert.Equal(new[] { "B", "C", "A", "X" }, Sheets("Book2"));
+            Drag(Node(pane, "Book2", "A"), Node(pane, "Book2", "C"), true, false);
+            Assert.Equal(new[] { "B", "C", "A" }, Names(host.App.Workbooks["Book2"]));
+            Drag(Node(pane, "Book2", "B"), Node(pane, "Book3", "X"), false, true);
+            Assert.Equal(new[] { "B", "X" }, Names(host.App.Workbooks["Book3"]));
+            Assert.Equal(new[] { "B", "C", "A" }, Names(host.App.Workbooks["Book2"]));
+            Assert.Equal(new[] { "B", "X" }, Labels(Node(pane, "Book3").Nodes));
+            Drag(Node(pane, "Book3", "X"), Node(pane, "Book2", "A"), true, false);
+            Assert.Equal(new[] { "B", "C", "A", "X" }, Names(host.App.Workbooks["Book2"]));
             Modal.Answer("OK");
-            Drag(Node("Book3", "B"), Node("Book1", "Sheet1"), true, false);
+            Drag(Node(pane, "Book3", "B"), Node(pane, "Book1", "Sheet1"), true, false);
             Assert.Contains(Modal.Seen, s => s.Contains("at least one visible"));
-            Assert.Equal(new[] { "B" }, Labels("Book3"));
+            Assert.Equal(new[] { "B" }, Labels(Node(pane, "Book3").Nodes));
         }
 
         [Fact]
         public void DropAboveARowPlacesBeforeItBelowAfterItOnAWorkbookFirstAndOnTheSelectionNowhere()
         {
             Open(new[] { "A", "B", "C" }, new[] { "X", "Y" });
-            Drag(Node("Book2", "C"), Node("Book2", "A"), false, false);
-            Assert.Equal(new[] { "C", "A", "B" }, Sheets("Book2"));
-            Drag(Node("Book2", "C"), Node("Book2", "B"), true, false);
-            Assert.Equal(new[] { "A", "B", "C" }, Sheets("Book2"));
-            Drag(Node("Book2", "A"), Node("Book3"), true, false);
-            Assert.Equal(new[] { "A", "X", "Y" }, Sheets("Book3"));
-            Assert.Equal(new[] { "A", "X", "Y" }, Labels("Book3"));
-            Assert.Equal(DragDropEffects.None, Drag(Node("Book3", "Y"), Node("Book3", "Y"), true, false));
-            Assert.Equal(new[] { "B", "C" }, Sheets("Book2"));
-            Drag(Node("Book2", "B"), Node("Book3", "Y"), true, true, Node("Book2", "C"));
-            Assert.Equal(new[] { "A", "X", "Y", "B", "C" }, Sheets("Book3"));
+            Drag(Node(pane, "Book2", "C"), Node(pane, "Book2", "A"), false, false);
+            Assert.Equal(new[] { "C", "A", "B" }, Names(host.App.Workbooks["Book2"]));
+            Drag(Node(pane, "Book2", "C"), Node(pane, "Book2", "B"), true, false);
+            Assert.Equal(new[] { "A", "B", "C" }, Names(host.App.Workbooks["Book2"]));
+            Drag(Node(pane, "Book2", "A"), Node(pane, "Book3"), true, false);
+            Assert.Equal(new[] { "A", "X", "Y" }, Names(host.App.Workbooks["Book3"]));
+            Assert.Equal(new[] { "A", "X", "Y" }, Labels(Node(pane, "Book3").Nodes));
+            Assert.Equal(DragDropEffects.None, Drag(Node(pane, "Book3", "Y"), Node(pane, "Book3", "Y"), true, false));
+            Assert.Equal(new[] { "B", "C" }, Names(host.App.Workbooks["Book2"]));
+            Drag(Node(pane, "Book2", "B"), Node(pane, "Book3", "Y"), true, true, Node(pane, "Book2", "C"));
+            Assert.Equal(new[] { "A", "X", "Y", "B", "C" }, Names(host.App.Workbooks["Book3"]));
         }
 
         [Fact]
@@ -239,10 +216,10 @@ namespace WorkbookManager.Tests
             var saved = new List<string>();
             ((ApplicationClass)host.App).WorkbookAfterSave += (wb, ok) => saved.Add(Path.GetFileNameWithoutExtension(wb.Name));
             Dialogs.AnswerFileName = () => Path.Combine(dir, "f" + saved.Count);
-            Click(Node("Book2"), Node("Book2", "A"), Node("Book3", "C"), Node("Book3", "D"));
-            Item("barBtSave").PerformClick();
+            Click(Node(pane, "Book2"), Node(pane, "Book2", "A"), Node(pane, "Book3", "C"), Node(pane, "Book3", "D"));
+            pane.barBtSave.PerformClick();
             Assert.Equal(new[] { "f0", "f1" }, saved);
-            Assert.Equal(new[] { "Book1", "f0.xlsx", "f1.xlsx", "Book4" }, tree.Nodes.Select(n => (string)n.GetValue(0)));
+            Assert.Equal(new[] { "Book1", "f0.xlsx", "f1.xlsx", "Book4" }, Labels(tree.Nodes));
         }
 
         [Fact]
@@ -253,11 +230,11 @@ namespace WorkbookManager.Tests
             ((Worksheet)wb.Sheets["d"]).Activate();
             ((Worksheet)wb.Sheets["b"]).Visible = XlSheetVisibility.xlSheetHidden;
             ((Worksheet)wb.Sheets["c"]).Visible = XlSheetVisibility.xlSheetVeryHidden;
-            Item("barBtRefresh").PerformClick();
-            Click(Node("Book2"));
-            Item("barBtSortAZ").PerformClick();
-            Assert.Equal(new[] { "a", "b [Hidden]", "c [VeryHidden]", "d" }, Labels("Book2"));
-            Assert.Equal(new[] { "a", "b", "c", "d" }, Sheets("Book2"));
+            Field<BarItem>(pane, "barBtRefresh").PerformClick();
+            Click(Node(pane, "Book2"));
+            pane.barBtSortAZ.PerformClick();
+            Assert.Equal(new[] { "a", "b [Hidden]", "c [VeryHidden]", "d" }, Labels(Node(pane, "Book2").Nodes));
+            Assert.Equal(new[] { "a", "b", "c", "d" }, Names(host.App.Workbooks["Book2"]));
             Assert.Equal(new[] { XlSheetVisibility.xlSheetVisible, XlSheetVisibility.xlSheetHidden, XlSheetVisibility.xlSheetVeryHidden, XlSheetVisibility.xlSheetVisible },
                 wb.Sheets.Cast<Worksheet>().Select(s => s.Visible).ToArray());
             Assert.Equal("d", ((Worksheet)host.App.ActiveSheet).Name);

@@ -8,11 +8,11 @@ using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.Utils;
 using DevExpress.XtraBars;
-using DevExpress.XtraTreeList;
 using DevExpress.XtraTreeList.Nodes;
 using Microsoft.Office.Interop.Excel;
 using ObroVik.AddIns.xlWorkbookManager;
 using Xunit;
+using static WorkbookManager.Tests.Pane;
 using Button = System.Windows.Forms.Button;
 using Localization = ObroVik.AddIns.xlWorkbookManager.Localization;
 
@@ -22,29 +22,11 @@ namespace WorkbookManager.Tests
     {
         const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
 
-        static T Get<T>(object o, string field) { return (T)o.GetType().GetField(field, Any).GetValue(o); }
-
-        static TreeListNode Node(WBManagerMainForm pane, string book, string sheet = null)
-        {
-            TreeListNode b = pane.trLeft.Nodes.First(n => (string)n.GetValue(0) == book);
-            return sheet == null ? b : b.Nodes.First(n => ((string)n.GetValue(0)).StartsWith(sheet));
-        }
-
-        static Point At(TreeList tree, TreeListNode node)
-        {
-            for (int y = 0; y < tree.Height; y += 3)
-            {
-                var p = new Point(tree.Width / 2, y);
-                if (tree.CalcHitInfo(p).Node == node) return p;
-            }
-            throw new InvalidOperationException("node not shown");
-        }
-
         // Right-clicks the node and gives the items of the menu that opens, by caption.
         static Dictionary<string, ToolStripMenuItem> RightClick(WBManagerMainForm pane, TreeListNode node)
         {
             UserInput.Click(pane.trLeft, At(pane.trLeft, node), MouseButtons.Right, 1);
-            ContextMenuStrip menu = Get<PopupMenu>(pane, "mnuPopup").Strip;
+            ContextMenuStrip menu = Field<PopupMenu>(pane, "mnuPopup").Strip;
             return menu.Items.OfType<ToolStripMenuItem>().ToDictionary(i => i.Text);
         }
 
@@ -120,7 +102,7 @@ namespace WorkbookManager.Tests
                 Assert.Equal("1 of 3", pane.edFind.Properties.Buttons[0].Caption);
                 Tap(pane, 2);
                 Assert.Equal("2 of 3", pane.edFind.Properties.Buttons[0].Caption);
-                Assert.Equal((string)pane.trLeft.FocusedNode.GetValue(0), ((Worksheet)host.App.ActiveSheet).Name);
+                Assert.Equal(Label(pane.trLeft.FocusedNode), ((Worksheet)host.App.ActiveSheet).Name);
                 Tap(pane, 3);
                 Tap(pane, 3);
                 Assert.Equal("3 of 3", pane.edFind.Properties.Buttons[0].Caption);
@@ -142,7 +124,7 @@ namespace WorkbookManager.Tests
         static void WorkbookWindowDestroyed()
         {
             AddinManager m = AddinManager.Getinstance();
-            ((Action<object>)typeof(AddinManager).GetField("WorkbookClose", Any).GetValue(m))(m);
+            Field<Action<object>>(m, "WorkbookClose")(m);
         }
 
         [Fact]
@@ -159,14 +141,14 @@ namespace WorkbookManager.Tests
                 Assert.NotNull(Node(pane, "pane-events.xlsx"));
                 book.Close();
                 WorkbookWindowDestroyed();
-                Assert.Equal(new[] { "Book1" }, pane.trLeft.Nodes.Select(n => (string)n.GetValue(0)));
+                Assert.Equal(new[] { "Book1" }, Labels(pane.trLeft.Nodes));
                 book = host.App.Workbooks.Open(file);
                 Worksheet added = (Worksheet)book.Worksheets.Add();
                 Assert.True(Node(pane, "pane-events.xlsx", added.Name).Focused);
                 ((Worksheet)host.App.Workbooks[1].Sheets[1]).Activate();
                 Assert.True(Node(pane, "Book1", "Sheet1").Focused);
                 added.Name = "Renamed";
-                Get<BarItem>(pane, "barBtRefresh").PerformClick();
+                Field<BarItem>(pane, "barBtRefresh").PerformClick();
                 Assert.NotNull(Node(pane, "pane-events.xlsx", "Renamed"));
                 Form window = pane.ParentForm;
                 book.Close(false);
@@ -292,14 +274,14 @@ namespace WorkbookManager.Tests
                 var hidden = RightClick(pane, Node(pane, "Book1", "Sheet2"));
                 Assert.True(on(hidden, "barButtonItem7"));
                 Assert.False(on(hidden, "barButtonItem8") || on(hidden, "barBtVeryHidden"));
-                UserInput.Click(pane.trLeft, At(pane.trLeft, Node(pane, "Book1", "Sheet1")), MouseButtons.Left, 1);
+                Click(pane.trLeft, Node(pane, "Book1", "Sheet1"));
                 UserInput.Key(pane.trLeft, Keys.Shift | Keys.Down);
                 UserInput.Key(pane.trLeft, Keys.Shift | Keys.Down);
                 var three = RightClick(pane, Node(pane, "Book2", "Sheet1"));
                 Assert.Equal(3, pane.trLeft.Selection.Count);
-                Assert.False(on(three, "barBtRename") || on(three, "barBtnPrint") || on(three, "barBtSortAZ") || on(three, "barButtonItem7") || Get<BarItem>(pane, "miWSheet").Enabled);
+                Assert.False(on(three, "barBtRename") || on(three, "barBtnPrint") || on(three, "barBtSortAZ") || on(three, "barButtonItem7") || Field<BarItem>(pane, "miWSheet").Enabled);
                 Assert.True(on(three, "barButtonItem8"));
-                Get<PopupMenu>(pane, "mnuPopup").HidePopup();
+                Field<PopupMenu>(pane, "mnuPopup").HidePopup();
             }
         }
     }

@@ -2,10 +2,14 @@
 // that the code under test opens, as a person would.
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using DevExpress.Utils;
+using DevExpress.XtraTreeList;
+using DevExpress.XtraTreeList.Nodes;
 using ObroVik.AddIns.Common;
 using ObroVik.AddIns.xlWorkbookManager;
 using ObroVik.XL;
@@ -124,6 +128,38 @@ namespace WorkbookManager.Tests
                 Application.DoEvents();
                 System.Threading.Thread.Sleep(10);
             }
+        }
+    }
+
+    /// <summary>The workbook manager pane's tree as a person reads and clicks it, and what Excel shows.</summary>
+    public static class Pane
+    {
+        public static string Label(TreeListNode node) { return (string)node.GetValue(0); }
+        public static string[] Labels(IEnumerable<TreeListNode> nodes) { return nodes.Select(Label).ToArray(); }
+        public static string[] Names(Microsoft.Office.Interop.Excel.Workbook book) { return book.Sheets.Cast<Microsoft.Office.Interop.Excel._Sheet>().Select(s => s.Name).ToArray(); }
+        public static T Field<T>(object o, string name) { return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o); }
+
+        // A workbook's node, or its sheet's, whose label may add the hidden state after the name.
+        public static TreeListNode Node(WBManagerMainForm pane, string book, string sheet = null)
+        {
+            TreeListNode node = pane.trLeft.Nodes.First(n => Label(n) == book);
+            return sheet == null ? node : node.Nodes.First(n => Label(n) == sheet || Label(n).StartsWith(sheet + " ["));
+        }
+
+        // A point in the node's row, in its upper or lower quarter.
+        public static Point At(TreeList tree, TreeListNode node, bool lower = false)
+        {
+            tree.MakeNodeVisible(node);
+            for (int y = 0; y < tree.Height; y++)
+                if (tree.CalcHitInfo(new Point(tree.Width / 2, y)).Node == node)
+                    return new Point(tree.Width / 2, y + (lower ? tree.RowHeight * 3 / 4 : tree.RowHeight / 4));
+            throw new InvalidOperationException(Label(node) + " is not shown");
+        }
+
+        public static void Click(TreeList tree, TreeListNode node)
+        {
+            UserInput.Click(tree, At(tree, node), MouseButtons.Left, 1);
+            Modal.Pump();
         }
     }
 }
