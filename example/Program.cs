@@ -24,8 +24,6 @@ namespace ExampleHost
         class RibbonControl : Office.IRibbonControl
         {
             public string Id { get; set; }
-            public string Tag { get; set; }
-            public object Context { get; set; }
         }
 
         public HostWindow(string version)
@@ -72,7 +70,7 @@ namespace ExampleHost
                     Ribbon.Items.Add(new ToolStripLabel((string)group.Attribute("label")));
                     foreach (XElement button in group.Elements().Where(e => e.Name.LocalName == "button"))
                     {
-                        var control = new RibbonControl { Id = (string)button.Attribute("id") ?? (string)button.Attribute("idQ"), Tag = (string)button.Attribute("tag") };
+                        var control = new RibbonControl { Id = (string)button.Attribute("id") ?? (string)button.Attribute("idQ") };
                         var item = new ToolStripButton((string)button.Attribute("label"))
                         {
                             Name = control.Id,
@@ -95,7 +93,7 @@ namespace ExampleHost
                 var button = item.Tag as XElement;
                 string getEnabled = button == null ? null : (string)button.Attribute("getEnabled");
                 if (getEnabled != null)
-                    item.Enabled = (bool)Callback(getEnabled, new RibbonControl { Id = item.Name, Tag = (string)button.Attribute("tag") });
+                    item.Enabled = (bool)Callback(getEnabled, new RibbonControl { Id = item.Name });
             }
         }
 

@@ -86,11 +86,11 @@ namespace WorkbookManager.Tests
             answers.Clear();
             foreach (string button in buttons)
                 answers.Enqueue(button);
-            if (timer == null)
-            {
-                timer = new Timer { Interval = 50 };
-                timer.Tick += delegate { Press(); };
-            }
+            // A timer ticks on the thread that made it, and the tests may run on other threads.
+            if (timer != null)
+                timer.Dispose();
+            timer = new Timer { Interval = 50 };
+            timer.Tick += delegate { Press(); };
             timer.Start();
         }
 

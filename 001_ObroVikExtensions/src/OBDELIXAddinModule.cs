@@ -134,9 +134,6 @@ namespace ObroVik.MSO {
 				currentInstance = null;
 		}
 
-		public void OnAddInsUpdate(ref Array custom) {
-		}
-
 		public void OnStartupComplete(ref Array custom) {
 			Raise(AddinStartupComplete, this, EventArgs.Empty);
 		}
@@ -190,7 +187,7 @@ namespace ObroVik.MSO {
 			if (button == null)
 				return;
 			try {
-				button.DoClick(new OBDELIXRibbonControlInfo(control));
+				button.DoClick(new OBDELIXRibbonControlInfo());
 			}
 			catch (Exception err) {
 				Log.AddException(err.Message, "OBDELIXAddinModule.OnAction " + control.Id + "\n" + err.StackTrace);
@@ -240,8 +237,6 @@ namespace ObroVik.MSO {
 
 		/// <summary>Removes the controls and bars the module created on the host.</summary>
 		public virtual void UninstallControls() {
-			foreach (OBDELIXCommandBarButton button in GetComponents<OBDELIXCommandBarButton>())
-				button.Detach();
 			foreach (CommandBarControl control in hostControls)
 				control.Delete(true);
 			foreach (CommandBar bar in hostBars)

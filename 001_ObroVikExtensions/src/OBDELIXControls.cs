@@ -13,27 +13,14 @@ namespace ObroVik.MSO {
 	public enum OBDELIXRibbons { msrExcelWorkbook = 1, adxrbExcelWorkbook = msrExcelWorkbook }
 	public enum OBDELIXRibbonXControlSize { Regular, Large }
 	public enum OBDELIXMsoButtonStyle { obdelixMsoButtonAutomatic = 0 }
-	public enum OBDELIXMsoButtonState { obdelixMsoButtonUp = 0, obdelixMsoButtonDown = -1 }
 
 	/// <summary>The control a ribbon callback is about.</summary>
-	public interface IRibbonControl {
-		string Id { get; }
-		string Tag { get; }
-		object Context { get; }
-	}
+	public interface IRibbonControl { }
 
 	public delegate void OBDELIXRibbonOnAction_EventHandler(object sender, IRibbonControl control, bool pressed);
 	public delegate void OBDELIXClick_EventHandler(object sender);
 
-	internal class OBDELIXRibbonControlInfo : IRibbonControl {
-		private readonly Microsoft.Office.Core.IRibbonControl control;
-		public OBDELIXRibbonControlInfo(Microsoft.Office.Core.IRibbonControl control) {
-			this.control = control;
-		}
-		public string Id { get { return control.Id; } }
-		public string Tag { get { return control.Tag; } }
-		public object Context { get { return control.Context; } }
-	}
+	internal class OBDELIXRibbonControlInfo : IRibbonControl { }
 
 	/// <summary>A ribbon tab, group or button: what the module writes into the ribbon XML.</summary>
 	public class OBDELIXRibbonComponent : Component {
@@ -107,9 +94,6 @@ namespace ObroVik.MSO {
 	}
 
 	public class OBDELIXCommandBarButton : OBDELIXCommandBarControl {
-		private OBDELIXMsoButtonState state;
-		private CommandBarButton hostButton;
-
 		public OBDELIXCommandBarButton(IContainer container) : base(container) { }
 
 		public event OBDELIXClick_EventHandler Click;
@@ -121,20 +105,9 @@ namespace ObroVik.MSO {
 		public OBDELIXMsoButtonStyle Style { get; set; }
 		public string TooltipText { get; set; }
 
-		public OBDELIXMsoButtonState State {
-			get { return state; }
-			set {
-				state = value;
-				if (hostButton != null)
-					hostButton.State = (MsoButtonState)(int)value;
-			}
-		}
-
-		/// <summary>Ties the button to the host's button: its state follows, its clicks come here.</summary>
+		/// <summary>Ties the button to the host's button: its clicks come here.</summary>
 		internal void Attach(CommandBarButton button) {
-			hostButton = button;
 			button.Style = (MsoButtonStyle)(int)Style;
-			button.State = (MsoButtonState)(int)state;
 			button.Click += delegate(CommandBarButton Ctrl, ref bool CancelDefault) {
 				try {
 					if (Click != null)
@@ -144,10 +117,6 @@ namespace ObroVik.MSO {
 					Log.AddException(err.Message, "OBDELIXCommandBarButton.Click " + Caption + "\n" + err.StackTrace);
 				}
 			};
-		}
-
-		internal void Detach() {
-			hostButton = null;
 		}
 	}
 

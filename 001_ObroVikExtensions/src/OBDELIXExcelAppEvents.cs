@@ -4,12 +4,6 @@ using Microsoft.Office.Interop.Excel;
 
 namespace ObroVik.MSO {
 	public class OBDELIXExcelProtectedViewWindowBeforeCloseEventArgs : EventArgs {
-		public OBDELIXExcelProtectedViewWindowBeforeCloseEventArgs(object protectedViewWindow, XlProtectedViewCloseReason reason) {
-			ProtectedViewWindow = protectedViewWindow;
-			Reason = reason;
-		}
-		public object ProtectedViewWindow { get; private set; }
-		public XlProtectedViewCloseReason Reason { get; private set; }
 		/// <summary>Set to keep the window open.</summary>
 		public bool Cancel { get; set; }
 	}
@@ -90,7 +84,7 @@ namespace ObroVik.MSO {
 		private void OnProtectedViewWindowBeforeClose(ProtectedViewWindow Pvw, XlProtectedViewCloseReason Reason, ref bool Cancel) {
 			if (ProtectedViewWindowBeforeClose == null)
 				return;
-			OBDELIXExcelProtectedViewWindowBeforeCloseEventArgs e = new OBDELIXExcelProtectedViewWindowBeforeCloseEventArgs(Pvw, Reason);
+			OBDELIXExcelProtectedViewWindowBeforeCloseEventArgs e = new OBDELIXExcelProtectedViewWindowBeforeCloseEventArgs();
 			e.Cancel = Cancel;
 			ProtectedViewWindowBeforeClose(this, e);
 			Cancel = e.Cancel;

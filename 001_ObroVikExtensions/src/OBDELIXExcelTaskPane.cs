@@ -28,12 +28,10 @@ namespace ObroVik.XL {
 	}
 
 	public class OBDELIXPostMessageReceivedEventArgs : EventArgs {
-		public OBDELIXPostMessageReceivedEventArgs(IntPtr wParam, IntPtr lParam) {
+		public OBDELIXPostMessageReceivedEventArgs(IntPtr wParam) {
 			WParam = wParam;
-			LParam = lParam;
 		}
 		public IntPtr WParam { get; private set; }
-		public IntPtr LParam { get; private set; }
 	}
 
 	public delegate void OBDELIXBeforeTaskPaneShowEventHandler(object sender, OBDELIXBeforeTaskPaneShowEventArgs e);
@@ -112,7 +110,7 @@ namespace ObroVik.XL {
 		public void OBDELIXPostMessage(IntPtr wParam, IntPtr lParam) {
 			BeginInvoke(new MethodInvoker(delegate {
 				if (OBDELIXPostMessageReceived != null)
-					OBDELIXPostMessageReceived(this, new OBDELIXPostMessageReceivedEventArgs(wParam, lParam));
+					OBDELIXPostMessageReceived(this, new OBDELIXPostMessageReceivedEventArgs(wParam));
 			}));
 		}
 

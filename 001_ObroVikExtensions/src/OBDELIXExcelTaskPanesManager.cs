@@ -10,9 +10,8 @@ using ObroVik.MSO;
 
 namespace ObroVik.XL {
 	public enum OBDELIXExcelVisualStyle { Office2003 }
-	public enum OBDELIXRegionBorderStyle { None, Single }
-	[Flags]
-	public enum OBDELIXExcelAllowedDropPositions { None = 0, Top = 1, Bottom = 2, Left = 4, Right = 8 }
+	public enum OBDELIXRegionBorderStyle { None }
+	public enum OBDELIXExcelAllowedDropPositions { }
 	/// <summary>Where the pane's region docks (numbered like the arrows of a numeric keypad).</summary>
 	public enum OBDELIXExcelTaskPanePosition { Bottom = 2, Left = 4, Right = 6, Top = 8 }
 
@@ -53,10 +52,6 @@ namespace ObroVik.XL {
 				owner.AddinInitialize += DoAddinInitialize;
 				owner.AddinFinalize += DoAddinFinalize;
 			}
-		}
-
-		internal OBDELIXAddinModule Owner {
-			get { return owner; }
 		}
 
 		private ADXXLHook ExcelHook {
@@ -117,10 +112,6 @@ namespace ObroVik.XL {
 			item.Manager = manager;
 			list.Add(item);
 			return item;
-		}
-
-		public int Count {
-			get { return list.Count; }
 		}
 
 		public IEnumerator<OBDELIXExcelTaskPanesCollectionItem> GetEnumerator() {
@@ -280,7 +271,6 @@ namespace ObroVik.XL {
 			panel.Visible = false;
 			panel.Dock = dock;
 			panel.Size = taskPane.Size;
-			panel.BorderStyle = RegionBorder == OBDELIXRegionBorderStyle.None ? BorderStyle.None : BorderStyle.FixedSingle;
 			panel.Controls.Add(taskPane);
 			panel.Controls.Add(CreateCaption());
 			splitter = new RegionSplitter(this, dock);

@@ -324,10 +324,8 @@ namespace ObroVik.Extensions {
 	internal class ADXOLMessageHook : OBDELIXMessageHook {
 		private readonly ADXOLHook fParent;
 		private readonly List<IProcessHookEvent> watchObjects = new List<IProcessHookEvent>();
-		protected IntPtr HostHandle;
 
 		public ADXOLMessageHook(IntPtr ObdelixHostHandle, ADXOLHook parent) {
-			HostHandle = ObdelixHostHandle;
 			fParent = parent;
 		}
 

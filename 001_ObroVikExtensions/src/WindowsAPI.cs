@@ -33,7 +33,6 @@ namespace ObroVik.Extensions {
 		public const int WM_KEYDOWN = 0x0100;
 		public const int WM_KEYUP = 0x0101;
 		public const int WM_SYSKEYDOWN = 0x0104;
-		public const int WM_SYSKEYUP = 0x0105;
 		public const int WM_IME_STARTCOMPOSITION = 0x010D;
 		public const int WM_IME_ENDCOMPOSITION = 0x010E;
 		public const int WM_SYSCOMMAND = 0x0112;

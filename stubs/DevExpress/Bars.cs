@@ -23,27 +23,17 @@ namespace DevExpress.XtraBars
 
     public class ItemClickEventArgs : EventArgs
     {
-        public ItemClickEventArgs(BarItem item, BarItemLink link) { Item = item; Link = link; }
+        public ItemClickEventArgs(BarItem item, BarItemLink link) { Item = item; }
         public BarItem Item { get; private set; }
-        public BarItemLink Link { get; private set; }
     }
     public delegate void ItemClickEventHandler(object sender, ItemClickEventArgs e);
 
     public class ShortcutItemClickEventArgs : CancelEventArgs
     {
-        public ShortcutItemClickEventArgs(BarItem item, BarShortcut shortcut) { Item = item; Shortcut = shortcut; }
-        public BarItem Item { get; private set; }
+        public ShortcutItemClickEventArgs(BarShortcut shortcut) { Shortcut = shortcut; }
         public BarShortcut Shortcut { get; private set; }
     }
     public delegate void ShortcutItemClickEventHandler(object sender, ShortcutItemClickEventArgs e);
-
-    public class HighlightedLinkChangedEventArgs : EventArgs
-    {
-        public HighlightedLinkChangedEventArgs(BarItemLink link, BarItemLink prevLink) { Link = link; PrevLink = prevLink; }
-        public BarItemLink Link { get; private set; }
-        public BarItemLink PrevLink { get; private set; }
-    }
-    public delegate void HighlightedLinkChangedEventHandler(object sender, HighlightedLinkChangedEventArgs e);
 
     public class LinkPersistInfo
     {
@@ -120,14 +110,11 @@ namespace DevExpress.XtraBars
         public string ShortcutKeyDisplayString { get { return shortcutText; } set { shortcutText = value; Update(); } }
         public event ItemClickEventHandler ItemClick;
 
-        // What a click on the item does: raises the item's ItemClick, then the manager's.
-        public void PerformClick() { PerformClick(null); }
-        internal void PerformClick(BarItemLink link)
+        // What a click on the item does: raises the item's ItemClick.
+        public void PerformClick()
         {
             if (!enabled || visibility == BarItemVisibility.Never) return;
-            var e = new ItemClickEventArgs(this, link);
-            if (ItemClick != null) ItemClick(this, e);
-            if (Manager != null) Manager.RaiseItemClick(e);
+            if (ItemClick != null) ItemClick(this, new ItemClickEventArgs(this, null));
         }
 
         internal Image Image
@@ -143,16 +130,14 @@ namespace DevExpress.XtraBars
         internal virtual ToolStripItem CreateView(BarItemLink link, bool inMenu)
         {
             ToolStripItem v = inMenu ? (ToolStripItem)new ToolStripMenuItem() : new ToolStripButton();
-            v.Click += delegate { PerformClick(link); };
-            return Track(v, link, inMenu);
+            v.Click += delegate { PerformClick(); };
+            return Track(v, link);
         }
 
-        internal ToolStripItem Track(ToolStripItem v, BarItemLink link, bool inMenu)
+        internal ToolStripItem Track(ToolStripItem v, BarItemLink link)
         {
             v.Tag = link;
             v.AutoToolTip = false;
-            v.MouseEnter += delegate { if (Manager != null) Manager.Highlight(link); };
-            v.MouseLeave += delegate { if (Manager != null) Manager.Highlight(null); };
             v.Disposed += delegate { views.Remove(v); };
             views.Add(v);
             Apply(v);
@@ -183,11 +168,11 @@ namespace DevExpress.XtraBars
         {
             if (inMenu || ButtonStyle != BarButtonStyle.DropDown || DropDownControl == null) return base.CreateView(link, inMenu);
             var v = new ToolStripSplitButton();
-            v.ButtonClick += delegate { PerformClick(link); };
+            v.ButtonClick += delegate { PerformClick(); };
             v.DropDownItems.Add(new ToolStripSeparator());
             v.DropDownOpening += delegate { DropDownControl.ItemLinks.Fill(v.DropDownItems, true); };
             v.DropDown.Closed += delegate { DropDownControl.RaiseCloseUp(); };
-            return Track(v, link, false);
+            return Track(v, link);
         }
     }
 
@@ -196,14 +181,13 @@ namespace DevExpress.XtraBars
         public BarSubItem() { LinksPersistInfo = new LinksInfo(ItemLinks); }
         public BarItemLinkCollection ItemLinks { get; } = new BarItemLinkCollection();
         public LinksInfo LinksPersistInfo { get; private set; }
-        public BarItemLink AddItem(BarItem item) { return ItemLinks.Add(item, false); }
 
         internal override ToolStripItem CreateView(BarItemLink link, bool inMenu)
         {
             ToolStripDropDownItem v = inMenu ? (ToolStripDropDownItem)new ToolStripMenuItem() : new ToolStripDropDownButton();
             v.DropDownItems.Add(new ToolStripSeparator());
             v.DropDownOpening += delegate { ItemLinks.Fill(v.DropDownItems, true); };
-            return Track(v, link, inMenu);
+            return Track(v, link);
         }
     }
 
@@ -222,8 +206,6 @@ namespace DevExpress.XtraBars
     {
         StandaloneBarDockControl dock;
         public Bar() { LinksPersistInfo = new LinksInfo(ItemLinks); ItemLinks.Changed = delegate { if (dock != null) dock.ShowBar(this); }; }
-        public Bar(BarManager manager) : this() { if (manager != null) manager.Bars.Add(this); }
-        public BarManager Manager { get; internal set; }
         public AppearanceObject Appearance { get; } = new AppearanceObject();
         public int BarItemHorzIndent { get; set; }
         public string BarName { get; set; }
@@ -235,8 +217,6 @@ namespace DevExpress.XtraBars
         public BarOptions OptionsBar { get; } = new BarOptions();
         public BarItemLinkCollection ItemLinks { get; } = new BarItemLinkCollection();
         public LinksInfo LinksPersistInfo { get; private set; }
-        public BarItemLink AddItem(BarItem item) { return ItemLinks.Add(item, false); }
-        public void RemoveLink(BarItemLink link) { ItemLinks.Remove(link); }
         public StandaloneBarDockControl StandaloneBarDockControl
         {
             get { return dock; }
@@ -248,7 +228,6 @@ namespace DevExpress.XtraBars
     {
         public BarDockControl() { SetStyle(ControlStyles.SupportsTransparentBackColor, true); XtraEditors.Look.Bind(this, Appearance); }
         public AppearanceObject Appearance { get; } = new AppearanceObject();
-        public BarManager Manager { get; set; }
     }
 
     // Shows a bar's items as tool strip buttons.
@@ -268,8 +247,7 @@ namespace DevExpress.XtraBars
     public class PopupMenu : Component
     {
         ContextMenuStrip strip, last;
-        public PopupMenu() { LinksPersistInfo = new LinksInfo(ItemLinks); }
-        public PopupMenu(IContainer container) : this() { if (container != null) container.Add(this); }
+        public PopupMenu(IContainer container) { LinksPersistInfo = new LinksInfo(ItemLinks); if (container != null) container.Add(this); }
         public BarManager Manager { get; set; }
         public string Name { get; set; }
         public BarItemLinkCollection ItemLinks { get; } = new BarItemLinkCollection();
@@ -280,7 +258,6 @@ namespace DevExpress.XtraBars
 
         // The menu on screen while the popup is open.
         public ContextMenuStrip Strip { get { return strip; } }
-        public bool Visible { get { return strip != null && strip.Visible; } }
 
         public void ShowPopup(Point screenPoint)
         {
@@ -303,28 +280,14 @@ namespace DevExpress.XtraBars
     public class BarManager : Component
     {
         static readonly List<BarManager> managers = new List<BarManager>();
-        BarItemLink highlighted;
-        public BarManager() { Items = new BarItems(this); Bars = new BarsCollection(this); managers.Add(this); }
-        public BarManager(IContainer container) : this() { if (container != null) container.Add(this); }
+        public BarManager(IContainer container) { Items = new BarItems(this); Bars = new BarsCollection(); managers.Add(this); if (container != null) container.Add(this); }
         public Control Form { get; set; }
         public object Images { get; set; }
         public int MaxItemId { get; set; }
         public BarsCollection Bars { get; private set; }
         public BarItems Items { get; private set; }
         public Collection<BarDockControl> DockControls { get; } = new Collection<BarDockControl>();
-        public event ItemClickEventHandler ItemClick;
         public event ShortcutItemClickEventHandler ShortcutItemClick;
-        public event HighlightedLinkChangedEventHandler HighlightedLinkChanged;
-
-        internal void RaiseItemClick(ItemClickEventArgs e) { if (ItemClick != null) ItemClick(this, e); }
-
-        internal void Highlight(BarItemLink link)
-        {
-            if (link == highlighted) return;
-            var prev = highlighted;
-            highlighted = link;
-            if (HighlightedLinkChanged != null) HighlightedLinkChanged(this, new HighlightedLinkChangedEventArgs(link, prev));
-        }
 
         // Puts this manager first when a key is matched against the managers' shortcuts.
         void Activate() { managers.Remove(this); managers.Insert(0, this); }
@@ -350,7 +313,7 @@ namespace DevExpress.XtraBars
             foreach (var item in Items)
             {
                 if (item.ItemShortcut.Key != keyData || !item.Enabled || item.Visibility == BarItemVisibility.Never) continue;
-                var e = new ShortcutItemClickEventArgs(item, item.ItemShortcut);
+                var e = new ShortcutItemClickEventArgs(item.ItemShortcut);
                 if (ShortcutItemClick != null) ShortcutItemClick(this, e);
                 if (e.Cancel) return false;
                 item.PerformClick();
@@ -371,10 +334,8 @@ namespace DevExpress.XtraBars
 
         public class BarsCollection : Collection<Bar>
         {
-            readonly BarManager manager;
-            internal BarsCollection(BarManager manager) { this.manager = manager; }
+            internal BarsCollection() { }
             public void AddRange(Bar[] bars) { foreach (var b in bars) Add(b); }
-            protected override void InsertItem(int index, Bar item) { item.Manager = manager; base.InsertItem(index, item); }
         }
     }
 }

@@ -21,18 +21,14 @@ namespace DevExpress.XtraEditors.Controls
         public EditorButton(ButtonPredefines kind, string caption, int width, bool enabled, bool visible, bool isLeft, ImageLocation imageLocation,
             Image image, KeyShortcut shortcut, AppearanceObject appearance, string toolTip, object tag, object superTip, bool enableImageTransparency)
         {
-            Kind = kind; this.caption = caption; this.width = width; Enabled = enabled; this.visible = visible; Image = image;
-            Shortcut = shortcut; Appearance = appearance ?? new AppearanceObject(); ToolTip = toolTip; Tag = tag;
+            Kind = kind; this.caption = caption; this.width = width; Enabled = enabled; this.visible = visible;
+            Appearance = appearance ?? new AppearanceObject();
             Appearance.Changed += delegate { Changed(); };
         }
         internal EditorButtonCollection Collection;
         public ButtonPredefines Kind { get; set; }
         public bool Enabled { get; set; }
-        public Image Image { get; set; }
-        public KeyShortcut Shortcut { get; set; }
         public AppearanceObject Appearance { get; private set; }
-        public string ToolTip { get; set; }
-        public object Tag { get; set; }
         public string Caption { get { return caption; } set { caption = value; Changed(); } }
         public bool Visible { get { return visible; } set { visible = value; Changed(); } }
         public int Width { get { return width; } set { width = value; Changed(); } }
@@ -61,9 +57,8 @@ namespace DevExpress.XtraEditors.Controls
 
     public class ChangingEventArgs : CancelEventArgs
     {
-        public ChangingEventArgs(object oldValue, object newValue) { OldValue = oldValue; NewValue = newValue; }
-        public object OldValue { get; private set; }
-        public object NewValue { get; set; }
+        public ChangingEventArgs(object newValue) { NewValue = newValue; }
+        public object NewValue { get; private set; }
     }
     public delegate void ChangingEventHandler(object sender, ChangingEventArgs e);
 }
@@ -84,9 +79,9 @@ namespace DevExpress.XtraEditors.Repository
         public void BeginInit() { }
         public void EndInit() { }
         internal void RaiseChanged(object editor) { if (EditValueChanged != null) EditValueChanged(editor, EventArgs.Empty); }
-        internal bool RaiseChanging(object editor, object oldValue, object newValue)
+        internal bool RaiseChanging(object editor, object newValue)
         {
-            var e = new ChangingEventArgs(oldValue, newValue);
+            var e = new ChangingEventArgs(newValue);
             if (EditValueChanging != null) EditValueChanging(editor, e);
             return !e.Cancel;
         }
@@ -106,8 +101,6 @@ namespace DevExpress.XtraEditors.Repository
         public EditorButtonCollection Buttons { get; } = new EditorButtonCollection();
         public ComboBoxItemCollection Items { get; } = new ComboBoxItemCollection();
         public event ButtonPressedEventHandler ButtonClick;
-        public event ButtonPressedEventHandler ButtonPressed;
-        internal void RaiseButtonPressed(object editor, EditorButton b) { if (ButtonPressed != null) ButtonPressed(editor, new ButtonPressedEventArgs(b)); }
         internal void RaiseButtonClick(object editor, EditorButton b) { if (ButtonClick != null) ButtonClick(editor, new ButtonPressedEventArgs(b)); }
     }
 
@@ -198,7 +191,7 @@ namespace DevExpress.XtraEditors
         protected override void OnTextChanged(EventArgs e)
         {
             if (Text == value) return;
-            if (!fromCode && !Properties.RaiseChanging(this, value, Text))
+            if (!fromCode && !Properties.RaiseChanging(this, Text))
             {
                 int at = Math.Max(0, SelectionStart - (Text.Length - value.Length));
                 fromCode = true; try { Text = value; SelectionStart = Math.Min(at, value.Length); } finally { fromCode = false; }
@@ -249,7 +242,6 @@ namespace DevExpress.XtraEditors
             get { return box.Text; }
             set { fromCode = true; try { box.Text = value ?? ""; } finally { fromCode = false; } }
         }
-        public object EditValue { get { return Text; } set { Text = value == null ? null : value.ToString(); } }
         public TextBox TextBox { get { return box; } }
 
         void Changed()
@@ -257,9 +249,9 @@ namespace DevExpress.XtraEditors
             if (box.Text == value) return;
             if (!fromCode)
             {
-                var e = new ChangingEventArgs(value, box.Text);
+                var e = new ChangingEventArgs(box.Text);
                 if (EditValueChanging != null) EditValueChanging(this, e);
-                if (e.Cancel || !Properties.RaiseChanging(this, value, box.Text)) { fromCode = true; try { box.Text = value; } finally { fromCode = false; } return; }
+                if (e.Cancel || !Properties.RaiseChanging(this, box.Text)) { fromCode = true; try { box.Text = value; } finally { fromCode = false; } return; }
             }
             value = box.Text;
             OnTextChanged(EventArgs.Empty);
@@ -333,7 +325,6 @@ namespace DevExpress.XtraEditors
             if (b == null || !b.Enabled || e.Button != MouseButtons.Left) return;
             pressed = b;
             Invalidate();
-            Properties.RaiseButtonPressed(this, b);
             if (b.Index == Properties.ActionButtonIndex || b.Kind == ButtonPredefines.Combo) ShowPopup();
         }
 

@@ -81,12 +81,9 @@ namespace DevExpress.XtraTreeList.Nodes
         public TreeListNode ParentNode { get; private set; }
         public int Count { get { return list.Count; } }
         public TreeListNode this[int index] { get { return list[index]; } }
-        public TreeListNode FirstNode { get { return list.Count > 0 ? list[0] : null; } }
         public TreeListNode LastNode { get { return list.Count > 0 ? list[list.Count - 1] : null; } }
         public int IndexOf(TreeListNode node) { return list.IndexOf(node); }
         public void RemoveAt(int index) { TreeList.RemoveNode(list[index]); }
-        public void Remove(TreeListNode node) { if (list.Contains(node)) TreeList.RemoveNode(node); }
-        public void Clear() { if (ParentNode == null) TreeList.ClearNodes(); else foreach (var n in list.ToArray()) TreeList.RemoveNode(n); }
         public IEnumerator<TreeListNode> GetEnumerator() { return list.ToList().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -98,25 +95,6 @@ namespace DevExpress.XtraTreeList.Nodes.Operations
     {
         public abstract void Execute(TreeListNode node);
         public virtual bool CanContinueIteration(TreeListNode node) { return true; }
-    }
-
-    public class TreeListNodesIterator
-    {
-        readonly TreeList tree;
-        internal TreeListNodesIterator(TreeList tree) { this.tree = tree; }
-        // Visits the nodes depth first, in their order, while the operation wants to go on.
-        public void DoOperation(TreeListOperation operation) { DoOperation(operation, tree.Nodes); }
-        public void DoOperation(TreeListOperation operation, TreeListNodes nodes) { Visit(operation, nodes); }
-        static bool Visit(TreeListOperation op, TreeListNodes nodes)
-        {
-            foreach (var n in nodes)
-            {
-                if (!op.CanContinueIteration(n)) return false;
-                op.Execute(n);
-                if (!Visit(op, n.Nodes)) return false;
-            }
-            return true;
-        }
     }
 }
 
@@ -185,7 +163,6 @@ namespace DevExpress.XtraTreeList
     {
         public HitInfoType HitInfoType { get; internal set; }
         public TreeListNode Node { get; internal set; }
-        public TreeListColumn Column { get; internal set; }
         public Rectangle Bounds { get; internal set; }
     }
 
@@ -234,7 +211,6 @@ namespace DevExpress.XtraTreeList
         public DrawFocusRectStyle FocusRectStyle { get; set; } = DrawFocusRectStyle.CellFocus;
         public bool ShowIndicator { get; set; } = true;
         public bool ShowVertLines { get; set; } = true;
-        public bool ShowColumns { get; set; } = true;
     }
     public class TreeListAppearanceCollection
     {
@@ -246,19 +222,12 @@ namespace DevExpress.XtraTreeList
         public ImageList NodeDragImages { get; } = new ImageList();
     }
 
-    public class FocusedNodeChangedEventArgs : EventArgs
-    {
-        public FocusedNodeChangedEventArgs(TreeListNode oldNode, TreeListNode node) { OldNode = oldNode; Node = node; }
-        public TreeListNode OldNode { get; private set; }
-        public TreeListNode Node { get; private set; }
-    }
+    public class FocusedNodeChangedEventArgs : EventArgs { }
     public delegate void FocusedNodeChangedEventHandler(object sender, FocusedNodeChangedEventArgs e);
 
     public class CellValueChangedEventArgs : EventArgs
     {
-        public CellValueChangedEventArgs(TreeListColumn column, TreeListNode node, object value) { Column = column; Node = node; Value = value; }
-        public TreeListColumn Column { get; private set; }
-        public TreeListNode Node { get; private set; }
+        public CellValueChangedEventArgs(object value) { Value = value; }
         public object Value { get; private set; }
     }
     public delegate void CellValueChangedEventHandler(object sender, CellValueChangedEventArgs e);
@@ -292,11 +261,10 @@ namespace DevExpress.XtraTreeList
     public class CustomDrawNodeCellEventArgs : CustomDrawEventArgs
     {
         public CustomDrawNodeCellEventArgs(GraphicsCache cache, Rectangle bounds, AppearanceObject appearance, TreeListNode node, TreeListColumn column)
-            : base(cache, bounds, node) { Appearance = appearance; Column = column; CellText = node.GetDisplayText(column); CellValue = node.GetValue(column); }
+            : base(cache, bounds, node) { Appearance = appearance; Column = column; CellText = node.GetDisplayText(column); }
         public AppearanceObject Appearance { get; private set; }
         public TreeListColumn Column { get; private set; }
         public string CellText { get; set; }
-        public object CellValue { get; private set; }
     }
     public delegate void CustomDrawNodeCellEventHandler(object sender, CustomDrawNodeCellEventArgs e);
 }

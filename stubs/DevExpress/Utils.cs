@@ -38,22 +38,13 @@ namespace DevExpress.Utils
         public void FillRectangle(GraphicsCache cache, Rectangle bounds) { cache.Graphics.FillRectangle(GetBackBrush(cache), bounds); }
         public void DrawString(GraphicsCache cache, string text, Rectangle bounds) { DrawString(cache, text, bounds, Font, GetForeBrush(cache), GetStringFormat()); }
         public void DrawString(GraphicsCache cache, string text, Rectangle bounds, Font font, Brush brush, StringFormat format) { cache.Graphics.DrawString(text, font, brush, bounds, format); }
-
-        // Copies what was set here over what the other object holds.
-        public void ApplyTo(AppearanceObject to)
-        {
-            if (!backColor.IsEmpty) to.BackColor = backColor;
-            if (!foreColor.IsEmpty) to.ForeColor = foreColor;
-            if (font != null) to.Font = font;
-        }
     }
 
     public class SerializableAppearanceObject : AppearanceObject { }
 
     public class KeyShortcut
     {
-        public KeyShortcut(Keys key) { Key = key; }
-        public Keys Key { get; private set; }
+        public KeyShortcut(Keys key) { }
     }
 }
 
@@ -85,7 +76,6 @@ namespace DevExpress.LookAndFeel
 
     public class DefaultLookAndFeel : Component
     {
-        public DefaultLookAndFeel() { }
         public DefaultLookAndFeel(IContainer container) { if (container != null) container.Add(this); }
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel();
     }

@@ -42,7 +42,7 @@ namespace Microsoft.Office.Interop.Excel
         public int Hwnd { get; set; }
         public bool ScreenUpdating { get; set; } = true;
         public bool UserControl { get; set; } = true;
-        public string Path { get; set; } = System.IO.Path.GetDirectoryName(typeof(ApplicationClass).Assembly.Location);
+        public string Path { get; } = System.IO.Path.GetDirectoryName(typeof(ApplicationClass).Assembly.Location);
         public string PathSeparator { get { return System.IO.Path.DirectorySeparatorChar.ToString(); } }
         public string TemplatesPath { get; set; } = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Microsoft", "Templates") + System.IO.Path.DirectorySeparatorChar;
         public LanguageSettings LanguageSettings { get; } = new LanguageSettings();
@@ -58,7 +58,7 @@ namespace Microsoft.Office.Interop.Excel
         public RecentFiles RecentFiles { get; } = new RecentFiles();
         public CommandBars CommandBars { get; } = new CommandBars();
         public ProtectedViewWindows ProtectedViewWindows { get; private set; }
-        public ProtectedViewWindow ActiveProtectedViewWindow { get; internal set; }
+        internal ProtectedViewWindow ActiveProtectedViewWindow { get; set; }
 
         public event AppEvents_NewWorkbookEventHandler NewWorkbook;
         public event AppEvents_WorkbookOpenEventHandler WorkbookOpen;
@@ -194,13 +194,12 @@ namespace Microsoft.Office.Interop.Excel
         }
     }
 
-    public class RecentFiles : IEnumerable
+    public class RecentFiles
     {
         readonly List<RecentFile> list = new List<RecentFile>();
-        public int Maximum { get; set; } = 25;
+        const int Maximum = 25;
         public int Count { get { return list.Count; } }
         public RecentFile this[int Index] { get { if (Index < 1 || Index > list.Count) throw Xl.BadIndex(); return list[Index - 1]; } }
-        public IEnumerator GetEnumerator() { return list.GetEnumerator(); }
 
         /// <summary>Puts the file first, once, and keeps at most Maximum entries.</summary>
         public RecentFile Add(string Name)
@@ -284,20 +283,17 @@ namespace Microsoft.Office.Interop.Excel
         }
     }
 
-    public class ProtectedViewWindows : IEnumerable
+    public class ProtectedViewWindows
     {
         readonly ApplicationClass app;
         internal readonly List<ProtectedViewWindow> List = new List<ProtectedViewWindow>();
         internal ProtectedViewWindows(ApplicationClass app) { this.app = app; }
-        public int Count { get { return List.Count; } }
-        public ProtectedViewWindow this[object Index] { get { var w = List.ElementAtOrDefault(Convert.ToInt32(Index) - 1); if (w == null) throw Xl.BadIndex(); return w; } }
-        public IEnumerator GetEnumerator() { return List.ToList().GetEnumerator(); }
 
         public ProtectedViewWindow Open(string Filename, object Password = null, object AddToMru = null, object RepairMode = null)
         {
             string full = Workbooks.FullPath(Filename);
             if (!File.Exists(full)) throw Xl.Com(string.Format("'{0}' could not be found.", Filename));
-            var pvw = new ProtectedViewWindow(app, full);
+            var pvw = new ProtectedViewWindow(app);
             List.Add(pvw);
             pvw.Activate();
             return pvw;
@@ -307,10 +303,7 @@ namespace Microsoft.Office.Interop.Excel
     public class ProtectedViewWindow
     {
         readonly ApplicationClass app;
-        readonly string file;
-        internal ProtectedViewWindow(ApplicationClass app, string file) { this.app = app; this.file = file; }
-        public string SourceName { get { return Path.GetFileName(file); } }
-        public string SourcePath { get { return Path.GetDirectoryName(file); } }
+        internal ProtectedViewWindow(ApplicationClass app) { this.app = app; }
         public void Activate() { app.ActivatePvw(this); }
         public bool Close() { return app.ClosePvw(this); }
     }

@@ -12,8 +12,6 @@ namespace Microsoft.Office.Core
     public interface IRibbonControl
     {
         string Id { get; }
-        object Context { get; }
-        string Tag { get; }
     }
 
     public interface IRibbonExtensibility
@@ -23,7 +21,6 @@ namespace Microsoft.Office.Core
 
     public enum MsoAppLanguageID { msoLanguageIDInstall = 1, msoLanguageIDUI = 2, msoLanguageIDHelp = 3, msoLanguageIDExeMode = 4, msoLanguageIDUIPrevious = 5 }
     public enum MsoControlType { msoControlCustom = 0, msoControlButton = 1, msoControlEdit = 2, msoControlDropdown = 3, msoControlComboBox = 4, msoControlPopup = 10 }
-    public enum MsoButtonState { msoButtonUp = 0, msoButtonDown = -1, msoButtonMixed = 2 }
     public enum MsoButtonStyle { msoButtonAutomatic = 0, msoButtonIcon = 1, msoButtonCaption = 2, msoButtonIconAndCaption = 3, msoButtonIconAndWrapCaption = 7, msoButtonIconAndCaptionBelow = 11, msoButtonWrapCaption = 14, msoButtonIconAndWrapCaptionBelow = 15 }
     public enum MsoBarPosition { msoBarLeft = 0, msoBarTop = 1, msoBarRight = 2, msoBarBottom = 3, msoBarFloating = 4, msoBarPopup = 5, msoBarMenuBar = 6 }
 
@@ -42,7 +39,6 @@ namespace Microsoft.Office.Core
     public class CommandBars : IEnumerable
     {
         readonly List<CommandBar> list = new List<CommandBar>();
-        public int Count { get { return list.Count; } }
         public CommandBar this[object Index]
         {
             get
@@ -59,7 +55,7 @@ namespace Microsoft.Office.Core
         {
             string name = Name as string ?? "Custom " + (list.Count + 1);
             if (list.Any(b => string.Equals(b.Name, name, StringComparison.OrdinalIgnoreCase))) throw new ArgumentException("Invalid procedure call or argument");
-            var bar = new CommandBar(list) { Name = name, Position = Position is MsoBarPosition || Position is int ? (MsoBarPosition)Convert.ToInt32(Position) : MsoBarPosition.msoBarFloating };
+            var bar = new CommandBar(list) { Name = name };
             list.Add(bar);
             return bar;
         }
@@ -71,7 +67,6 @@ namespace Microsoft.Office.Core
         internal CommandBar(List<CommandBar> owner) { this.owner = owner; Controls = new CommandBarControls(); }
         public string Name { get; set; }
         public bool Visible { get; set; }
-        public MsoBarPosition Position { get; set; }
         public CommandBarControls Controls { get; private set; }
         public void Delete() { owner.Remove(this); }
     }
@@ -80,7 +75,6 @@ namespace Microsoft.Office.Core
     {
         internal readonly List<CommandBarControl> List = new List<CommandBarControl>();
         public int Count { get { return List.Count; } }
-        public CommandBarControl this[object Index] { get { var c = List.ElementAtOrDefault(Convert.ToInt32(Index) - 1); if (c == null) throw new ArgumentException("Invalid procedure call or argument"); return c; } }
         public IEnumerator GetEnumerator() { return List.ToList().GetEnumerator(); }
 
         /// <summary>A button, a popup (with its own controls) or a plain control, before the 1-based Before or last.</summary>
@@ -88,7 +82,6 @@ namespace Microsoft.Office.Core
         {
             var type = Type is MsoControlType || Type is int ? (MsoControlType)Convert.ToInt32(Type) : MsoControlType.msoControlButton;
             var control = type == MsoControlType.msoControlButton ? new CommandBarButton() : type == MsoControlType.msoControlPopup ? new CommandBarPopup() : new CommandBarControl();
-            control.Type = type;
             control.Owner = this;
             int at = Before is int ? (int)Before - 1 : List.Count;
             if (at < 0 || at > List.Count) throw new ArgumentException("Invalid procedure call or argument");
@@ -100,14 +93,10 @@ namespace Microsoft.Office.Core
     public class CommandBarControl
     {
         internal CommandBarControls Owner;
-        public MsoControlType Type { get; internal set; }
         public string Caption { get; set; }
         public string Tag { get; set; }
         public string TooltipText { get; set; }
-        public string DescriptionText { get; set; }
         public bool Enabled { get; set; } = true;
-        public bool Visible { get; set; } = true;
-        public int Index { get { return Owner.List.IndexOf(this) + 1; } }
         public void Delete(object Temporary = null) { Owner.List.Remove(this); }
         /// <summary>Does what a click does: a button raises Click when enabled.</summary>
         public virtual void Execute() { }
@@ -116,7 +105,6 @@ namespace Microsoft.Office.Core
     public class CommandBarButton : CommandBarControl
     {
         public MsoButtonStyle Style { get; set; }
-        public MsoButtonState State { get; set; }
         public event _CommandBarButtonEvents_ClickEventHandler Click;
         public override void Execute()
         {
@@ -140,7 +128,6 @@ namespace Extensibility
     {
         void OnConnection(object Application, ext_ConnectMode ConnectMode, object AddInInst, ref Array custom);
         void OnDisconnection(ext_DisconnectMode RemoveMode, ref Array custom);
-        void OnAddInsUpdate(ref Array custom);
         void OnStartupComplete(ref Array custom);
         void OnBeginShutdown(ref Array custom);
     }

@@ -47,9 +47,9 @@ namespace Microsoft.Office.Interop.Excel
     {
         string Name { get; }
         string Version { get; }
-        int Hwnd { get; set; }
+        int Hwnd { get; }
         bool ScreenUpdating { get; set; }
-        bool UserControl { get; set; }
+        bool UserControl { get; }
         string Path { get; }
         string PathSeparator { get; }
         string TemplatesPath { get; }
@@ -64,8 +64,6 @@ namespace Microsoft.Office.Interop.Excel
         Dialogs Dialogs { get; }
         RecentFiles RecentFiles { get; }
         CommandBars CommandBars { get; }
-        ProtectedViewWindows ProtectedViewWindows { get; }
-        ProtectedViewWindow ActiveProtectedViewWindow { get; }
     }
     public interface Application : _Application, AppEvents_Event { }
 
@@ -73,12 +71,11 @@ namespace Microsoft.Office.Interop.Excel
     {
         string Name { get; }
         string FullName { get; }
-        string Path { get; }
         Sheets Sheets { get; }
         Sheets Worksheets { get; }
         Windows Windows { get; }
         object ActiveSheet { get; }
-        bool Saved { get; set; }
+        bool Saved { get; }
         void Activate();
         void Save();
         void SaveAs(object Filename = null, object FileFormat = null, object Password = null, object WriteResPassword = null,
@@ -93,11 +90,7 @@ namespace Microsoft.Office.Interop.Excel
     {
         string Name { get; set; }
         XlSheetVisibility Visible { get; set; }
-        int Index { get; }
         void Activate();
-        void Delete();
-        void Move(object Before = null, object After = null);
-        void Copy(object Before = null, object After = null);
     }
     public interface _Worksheet : _Sheet
     {
@@ -106,12 +99,9 @@ namespace Microsoft.Office.Interop.Excel
         Range UsedRange { get; }
         Range get_Range(object Cell1, object Cell2 = null);
         bool ProtectContents { get; }
-        void Protect(object Password = null);
-        void Unprotect(object Password = null);
         ListObjects ListObjects { get; }
     }
     public interface Worksheet : _Worksheet { }
     public interface _Chart : _Sheet { }
-    public interface Chart : _Chart { }
     public interface DialogSheet : _Sheet { }
 }

@@ -10,7 +10,7 @@ namespace Microsoft.Office.Interop.Excel
     {
         internal readonly WorksheetClass Sheet;
         internal readonly int R1, C1, R2, C2;
-        readonly int kind; // 0 cells, 1 rows, 2 columns
+        readonly int kind; // 0 cells, 1 rows
 
         internal Range(WorksheetClass sheet, int r1, int c1, int r2, int c2, int kind = 0)
         {
@@ -31,17 +31,13 @@ namespace Microsoft.Office.Interop.Excel
         static string ColumnLetters(int c) { string s = ""; for (; c > 0; c = (c - 1) / 26) s = (char)('A' + (c - 1) % 26) + s; return s; }
 
         public Worksheet Worksheet { get { return Sheet; } }
-        public int Row { get { return R1; } }
-        public int Column { get { return C1; } }
-        public int Count { get { return checked(kind == 1 ? R2 - R1 + 1 : kind == 2 ? C2 - C1 + 1 : (R2 - R1 + 1) * (C2 - C1 + 1)); } }
+        public int Count { get { return checked(kind == 1 ? R2 - R1 + 1 : (R2 - R1 + 1) * (C2 - C1 + 1)); } }
         public string Address { get { string a = "$" + ColumnLetters(C1) + "$" + R1; return R1 == R2 && C1 == C2 ? a : a + ":$" + ColumnLetters(C2) + "$" + R2; } }
-        public Range Cells { get { return new Range(Sheet, R1, C1, R2, C2); } }
         public Range Rows { get { return new Range(Sheet, R1, C1, R2, C2, 1); } }
-        public Range Columns { get { return new Range(Sheet, R1, C1, R2, C2, 2); } }
         public Range EntireColumn { get { return new Range(Sheet, 1, C1, Sheet.MaxRow, C2); } }
         public Font Font { get { return new Font(this); } }
 
-        /// <summary>With one index: the n-th row, column or cell (row by row); with two: the cell at that row and column.</summary>
+        /// <summary>With one index: the n-th row or cell (row by row); with two: the cell at that row and column.</summary>
         [System.Runtime.CompilerServices.IndexerName("_Default")]
         public object this[object RowIndex, object ColumnIndex = null] { get { return get_Item(RowIndex, ColumnIndex); } }
         public object get_Item(object RowIndex, object ColumnIndex = null)
@@ -49,7 +45,6 @@ namespace Microsoft.Office.Interop.Excel
             int i = Convert.ToInt32(RowIndex);
             if (Xl.Given(ColumnIndex)) return new Range(Sheet, R1 + i - 1, C1 + Convert.ToInt32(ColumnIndex) - 1, R1 + i - 1, C1 + Convert.ToInt32(ColumnIndex) - 1);
             if (kind == 1) return new Range(Sheet, R1 + i - 1, C1, R1 + i - 1, C2);
-            if (kind == 2) return new Range(Sheet, R1, C1 + i - 1, R2, C1 + i - 1);
             int width = C2 - C1 + 1;
             return new Range(Sheet, R1 + (i - 1) / width, C1 + (i - 1) % width, R1 + (i - 1) / width, C1 + (i - 1) % width);
         }
@@ -61,17 +56,14 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>One cell: its value; more: a 1-based two-dimensional array, as Excel gives.</summary>
-        public object Value { get { return Get(false); } set { Set(value); } }
-        /// <summary>As Value, with dates as serial numbers.</summary>
-        public object Value2 { get { return Get(true); } set { Set(value); } }
+        public object Value { get { return Get(); } set { Set(value); } }
 
-        object Get(bool serial)
+        object Get()
         {
             Func<int, int, object> at = (r, c) =>
             {
                 var cell = Sheet.CellAt(r, c, false);
-                object v = cell == null ? null : cell.Value;
-                return serial && v is DateTime ? ((DateTime)v).ToOADate() : v;
+                return cell == null ? null : cell.Value;
             };
             if (R1 == R2 && C1 == C2) return at(R1, C1);
             var values = (object[,])Array.CreateInstance(typeof(object), new[] { R2 - R1 + 1, C2 - C1 + 1 }, new[] { 1, 1 });
@@ -106,32 +98,15 @@ namespace Microsoft.Office.Interop.Excel
                 for (int c = C1; c <= C2; c++) action(r, c);
         }
 
-        /// <summary>The value shared by every cell of the range (cells without one count as fallback), else null.</summary>
-        internal object Common(Func<Cell, object> read, object fallback)
-        {
-            object first = null;
-            bool any = false, mixed = false;
-            ForEach((r, c) =>
-            {
-                var cell = Sheet.CellAt(r, c, false);
-                object v = (cell == null ? null : read(cell)) ?? fallback;
-                if (!any) { first = v; any = true; } else if (!Equals(first, v)) mixed = true;
-            });
-            return mixed ? null : first;
-        }
-
         public object HorizontalAlignment
         {
-            get { return Common(c => c.HorizontalAlignment, XlHAlign.xlHAlignGeneral); }
             set { ForEach((r, c) => Sheet.CellAt(r, c, true).HorizontalAlignment = (XlHAlign)Convert.ToInt32(value)); Sheet.Book.Dirty(); }
         }
-
-        public object ColumnWidth { get { double w; return Sheet.Widths.TryGetValue(C1, out w) ? w : 8.43; } }
 
         /// <summary>Sets each column of whole columns to fit its longest text, in characters.</summary>
         public object AutoFit()
         {
-            if (kind != 2 && !(R1 == 1 && R2 == Sheet.MaxRow)) throw Xl.Com("AutoFit method of Range class failed");
+            if (!(R1 == 1 && R2 == Sheet.MaxRow)) throw Xl.Com("AutoFit method of Range class failed");
             for (int c = C1; c <= C2; c++)
             {
                 int column = c;
@@ -153,10 +128,8 @@ namespace Microsoft.Office.Interop.Excel
     {
         readonly Range range;
         internal Font(Range range) { this.range = range; }
-        /// <summary>True or false when every cell agrees, else null.</summary>
         public object Bold
         {
-            get { return range.Common(c => c.Bold, false); }
             set { range.ForEach((r, c) => range.Sheet.CellAt(r, c, true).Bold = Convert.ToBoolean(value)); range.Sheet.Book.Dirty(); }
         }
     }
@@ -165,17 +138,6 @@ namespace Microsoft.Office.Interop.Excel
     {
         readonly WorksheetClass sheet;
         internal ListObjects(WorksheetClass sheet) { this.sheet = sheet; }
-        public int Count { get { return sheet.Tables.Count; } }
-        public ListObject this[object Index]
-        {
-            get
-            {
-                var name = Index as string;
-                var t = name != null ? sheet.Tables.FirstOrDefault(x => Xl.Same(x.Name, name)) : sheet.Tables.ElementAtOrDefault(Convert.ToInt32(Index) - 1);
-                if (t == null) throw Xl.BadIndex();
-                return t;
-            }
-        }
 
         /// <summary>Makes a table of the Source range; with headers (unless xlNo) its first row is the header row,
         /// empty header cells get ColumnN, and a table of a header only gets one empty data row.</summary>

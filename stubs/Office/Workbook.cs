@@ -24,7 +24,6 @@ namespace Microsoft.Office.Interop.Excel
 
         public string Name { get { return name; } }
         public string FullName { get { return full ?? name; } }
-        public string Path { get { return full == null ? "" : System.IO.Path.GetDirectoryName(full); } }
         public Sheets Sheets { get { return new Sheets(this, null); } }
         public Sheets Worksheets { get { return new Sheets(this, XlSheetType.xlWorksheet); } }
         internal Window Window { get; private set; }
@@ -144,13 +143,11 @@ namespace Microsoft.Office.Interop.Excel
         }
     }
 
-    public class Windows : IEnumerable
+    public class Windows
     {
         readonly Window window;
         internal Windows(Window window) { this.window = window; }
-        public int Count { get { return 1; } }
         public Window this[object Index] { get { if (Convert.ToInt32(Index) != 1) throw Xl.BadIndex(); return window; } }
-        public IEnumerator GetEnumerator() { yield return window; }
     }
 
     public class Window
@@ -158,7 +155,6 @@ namespace Microsoft.Office.Interop.Excel
         readonly WorkbookClass book;
         bool visible = true;
         internal Window(WorkbookClass book) { this.book = book; }
-        public string Caption { get { return book.Name; } }
 
         /// <summary>Hiding the active workbook's window activates another workbook; showing one activates it.</summary>
         public bool Visible
@@ -184,7 +180,7 @@ namespace Microsoft.Office.Interop.Excel
         public int Count { get { return Items.Count(); } }
         [System.Runtime.CompilerServices.IndexerName("_Default")]
         public object this[object Index] { get { return get_Item(Index); } }
-        public object get_Item(object Index)
+        object get_Item(object Index)
         {
             var name = Index as string;
             var sheet = name != null ? Items.FirstOrDefault(s => Xl.Same(s.Name, name)) : Items.ElementAtOrDefault(Convert.ToInt32(Index) - 1);
@@ -363,9 +359,7 @@ namespace Microsoft.Office.Interop.Excel
             return new Range(this, Math.Min(a.R1, b.R1), Math.Min(a.C1, b.C1), Math.Max(a.R2, b.R2), Math.Max(a.C2, b.C2));
         }
 
-        public bool ProtectContents { get; private set; }
-        public void Protect(object Password = null) { ProtectContents = true; }
-        public void Unprotect(object Password = null) { ProtectContents = false; }
+        public bool ProtectContents { get; }
         public ListObjects ListObjects { get { return new ListObjects(this); } }
 
         internal static long Key(int row, int column) { return ((long)row << 20) | (uint)column; }
@@ -412,7 +406,7 @@ namespace Microsoft.Office.Interop.Excel
         public Cell Clone() { return (Cell)MemberwiseClone(); }
     }
 
-    public class ChartClass : SheetCore, Chart
+    public class ChartClass : SheetCore, _Chart
     {
         public new object Activate { get { base.Activate(); return null; } }
         internal override XlSheetType Kind { get { return XlSheetType.xlChart; } }

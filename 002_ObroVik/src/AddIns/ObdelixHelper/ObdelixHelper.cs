@@ -9,21 +9,13 @@ namespace ObdelixHelper
     /// <summary>Ribbon: the host shows a ribbon (Office 2007 and later).</summary>
     public enum OfficeTheme { Ribbon }
 
-    /// <summary>
-    /// Keeps the host and the look the add-in's forms are shown in, and closes the forms still open
-    /// when the add-in ends.
-    /// </summary>
+    /// <summary>Closes the add-in's forms still open when the add-in ends.</summary>
     public class FormsManager : IDisposable
     {
         private static FormsManager instance;
 
-        public OfficeHostVersion HostVersion { get; private set; }
-        public OfficeTheme Theme { get; private set; }
-
         public static void Initialize(OfficeHostVersion hostVersion, OfficeTheme theme)
         {
-            GetInstance().HostVersion = hostVersion;
-            GetInstance().Theme = theme;
         }
 
         public static FormsManager GetInstance()

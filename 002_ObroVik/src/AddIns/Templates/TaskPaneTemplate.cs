@@ -10,8 +10,8 @@ namespace ObroVik.AddIns.Templates
 {
     /// <summary>
     /// The frame of an add-in's pane: a header panel for the pane's bar dock, the inner panel for
-    /// its controls, and a foot with the logo and the help, about, support, activate and options
-    /// buttons, each raising its Obdelix*Click event. Its bar manager serves the pane's bars.
+    /// its controls, and a foot with the logo and the help, about, support and activate buttons,
+    /// each raising its Obdelix*Click event. Its bar manager serves the pane's bars.
     /// </summary>
     public class TaskPaneTemplate : XtraUserControl
     {
@@ -21,7 +21,6 @@ namespace ObroVik.AddIns.Templates
         public event ClickEventHandler ObdelixAboutClick;
         public event ClickEventHandler ObdelixSupportClick;
         public event ClickEventHandler ObdelixActivateClick;
-        public event ClickEventHandler ObdelixOptionsClick;
         public event ClickEventHandler ObdelixLogoClick;
 
         private readonly IContainer components = new Container();
@@ -29,9 +28,9 @@ namespace ObroVik.AddIns.Templates
         private readonly Panel logoPanel = new Panel { Name = "Logo", Dock = DockStyle.Bottom };
         private readonly Label separationLine = new Label { Dock = DockStyle.Top, Height = 1, BackColor = System.Drawing.SystemColors.ControlDark };
         private readonly FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.RightToLeft, WrapContents = false };
-        private readonly Button helpButton, activateButton, optionsButton;
+        private readonly Button helpButton, activateButton;
         private bool showHeaderPanel = true, showLogoPanel = true, showLogoSeparationLine = true;
-        private BarItemVisibility showHelpButton, showActivateButton, showOptionsButton;
+        private BarItemVisibility showHelpButton, showActivateButton;
         private ObdelixThreadInfoProperties threadInfoProperties;
 
         public TaskPaneTemplate()
@@ -43,7 +42,6 @@ namespace ObroVik.AddIns.Templates
 
             PictureBox logo = new PictureBox { Name = "logo", Image = DPIImages.logo, SizeMode = PictureBoxSizeMode.CenterImage, Dock = DockStyle.Left, Width = DPIImages.logo.Width + 8, Cursor = Cursors.Hand };
             logo.Click += delegate { Raise(ObdelixLogoClick); };
-            optionsButton = AddButton("optionsButton", messages.Options, delegate { Raise(ObdelixOptionsClick); });
             activateButton = AddButton("activateButton", messages.Activate, delegate { Raise(ObdelixActivateClick); });
             AddButton("supportButton", messages.Support, delegate { Raise(ObdelixSupportClick); });
             AddButton("aboutButton", messages.About, delegate { Raise(ObdelixAboutClick); });
@@ -103,11 +101,7 @@ namespace ObroVik.AddIns.Templates
             set { showActivateButton = value; activateButton.Visible = Shown(value); }
         }
 
-        public BarItemVisibility ShowOptionsButton
-        {
-            get { return showOptionsButton; }
-            set { showOptionsButton = value; optionsButton.Visible = Shown(value); }
-        }
+        public BarItemVisibility ShowOptionsButton { get; set; }
 
         /// <summary>The product of the pane: an activated product needs no Activate button.</summary>
         public ObdelixThreadInfoProperties ThreadInfoProperties

@@ -51,6 +51,5 @@ namespace ObroVik.AddIns.Templates.Localization
         public static string Help { get { return Get(); } }
         public static string About { get { return Get(); } }
         public static string Activate { get { return Get(); } }
-        public static string Options { get { return Get(); } }
     }
 }

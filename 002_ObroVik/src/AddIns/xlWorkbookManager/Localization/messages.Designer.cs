@@ -12,12 +12,6 @@ namespace ObroVik.AddIns.xlWorkbookManager.Localization {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
-        private static global::System.Globalization.CultureInfo resourceCulture;
-        
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal messages() {
-        }
-        
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
@@ -28,44 +22,34 @@ namespace ObroVik.AddIns.xlWorkbookManager.Localization {
                 return resourceMan;
             }
         }
-        
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Globalization.CultureInfo Culture {
-            get {
-                return resourceCulture;
-            }
-            set {
-                resourceCulture = value;
-            }
-        }
 
         internal static string msgEmptyItem_1 {
             get {
-                return ResourceManager.GetString("msgEmptyItem_1", resourceCulture);
+                return ResourceManager.GetString("msgEmptyItem_1");
             }
         }
 
         internal static string msgEmptyItem_2 {
             get {
-                return ResourceManager.GetString("msgEmptyItem_2", resourceCulture);
+                return ResourceManager.GetString("msgEmptyItem_2");
             }
         }
 
         internal static string msgFileExsistsFormat {
             get {
-                return ResourceManager.GetString("msgFileExsistsFormat", resourceCulture);
+                return ResourceManager.GetString("msgFileExsistsFormat");
             }
         }
 
         internal static string msgMustContainVisibleSheet {
             get {
-                return ResourceManager.GetString("msgMustContainVisibleSheet", resourceCulture);
+                return ResourceManager.GetString("msgMustContainVisibleSheet");
             }
         }
 
         internal static string msgProtectViewModeCloseForm {
             get {
-                return ResourceManager.GetString("msgProtectViewModeCloseForm", resourceCulture);
+                return ResourceManager.GetString("msgProtectViewModeCloseForm");
             }
         }
     }
