@@ -56,13 +56,17 @@ namespace WorkbookManager.Tests
                 n.Selected = true;
         }
 
+        // Types into the open editor's text where the keyboard focus is, as a person's keys go.
         void Rename(string text, Keys end)
         {
             var editor = tree.ActiveEditor;
             Assert.NotNull(editor);
             editor.SelectAll();
-            UserInput.Type(editor, text);
-            UserInput.Key(editor, end);
+            Control focus = pane.FindForm();
+            while (focus is ContainerControl && ((ContainerControl)focus).ActiveControl != null)
+                focus = ((ContainerControl)focus).ActiveControl;
+            UserInput.Type(focus, text);
+            UserInput.Key(focus, end);
             Modal.Pump();
         }
 
@@ -97,10 +101,13 @@ namespace WorkbookManager.Tests
             Rename("Data", Keys.Enter);
             Assert.Contains(Modal.Seen, s => s.Contains("already taken"));
             Assert.Equal(new[] { "Data", "Totals" }, Labels(Node(pane, "Book2").Nodes));
-            UserInput.Click(tree, At(tree, Node(pane, "Book2")), MouseButtons.Left, 2);
+            UserInput.Click(tree, At(tree, Node(pane, "Book2", "Totals")), MouseButtons.Left, 2);
+            Rename("Sum", Keys.Enter);
+            Assert.Equal(new[] { "Data", "Sum" }, Names(host.App.Workbooks["Book2"]));
+            Click(Node(pane, "Book2"));
+            UserInput.Key(tree, Keys.F2);
             Rename("Gone", Keys.Escape);
             Assert.Equal(new[] { "Book1", "Book2" }, Labels(tree.Nodes));
-            Click(Node(pane, "Book2"));
             UserInput.Key(tree, Keys.F2);
             Rename("Renamed", Keys.Enter);
             string file = host.App.Workbooks["Renamed.xlsx"].FullName;
