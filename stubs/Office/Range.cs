@@ -9,13 +9,23 @@ namespace Microsoft.Office.Interop.Excel
     public class Range
     {
         internal readonly WorksheetClass Sheet;
-        internal readonly int R1, C1, R2, C2;
+        internal int R1, C1, R2, C2;
         readonly int kind; // 0 cells, 1 rows
 
         internal Range(WorksheetClass sheet, int r1, int c1, int r2, int c2, int kind = 0)
         {
             if (r1 < 1 || c1 < 1 || r2 > sheet.MaxRow || c2 > sheet.MaxColumn || r2 < r1 || c2 < c1) throw Xl.Com("The range is outside the worksheet.");
             Sheet = sheet; R1 = r1; C1 = c1; R2 = r2; C2 = c2; this.kind = kind;
+            sheet.Track(this);
+        }
+
+        /// <summary>Follows its cells, as Excel's ranges do, when n blank rows (or columns) are inserted over rows
+        /// r1..r2 and columns c1..c2: a range past the block moves, one the block cuts into grows, one that would
+        /// leave the sheet stays.</summary>
+        internal void Follow(int r1, int c1, int r2, int c2, bool right, int n)
+        {
+            if (right) { if (R1 < r1 || R2 > r2 || C2 < c1 || C2 + n > Sheet.MaxColumn) return; if (C1 >= c1) C1 += n; C2 += n; }
+            else { if (C1 < c1 || C2 > c2 || R2 < r1 || R2 + n > Sheet.MaxRow) return; if (R1 >= r1) R1 += n; R2 += n; }
         }
 
         internal static Range Parse(WorksheetClass sheet, string address)
@@ -53,6 +63,12 @@ namespace Microsoft.Office.Interop.Excel
         {
             int rows = Xl.Given(RowSize) ? Convert.ToInt32(RowSize) : R2 - R1 + 1, cols = Xl.Given(ColumnSize) ? Convert.ToInt32(ColumnSize) : C2 - C1 + 1;
             return new Range(Sheet, R1, C1, R1 + rows - 1, C1 + cols - 1);
+        }
+
+        public Range get_Offset(object RowOffset = null, object ColumnOffset = null)
+        {
+            int rows = Xl.Given(RowOffset) ? Convert.ToInt32(RowOffset) : 0, cols = Xl.Given(ColumnOffset) ? Convert.ToInt32(ColumnOffset) : 0;
+            return new Range(Sheet, R1 + rows, C1 + cols, R2 + rows, C2 + cols);
         }
 
         /// <summary>One cell: its value; more: a 1-based two-dimensional array, as Excel gives.</summary>

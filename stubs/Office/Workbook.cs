@@ -320,6 +320,9 @@ namespace Microsoft.Office.Interop.Excel
         internal readonly Dictionary<long, Cell> Store = new Dictionary<long, Cell>();
         internal readonly Dictionary<int, double> Widths = new Dictionary<int, double>();
         internal readonly List<ListObject> Tables = new List<ListObject>();
+        // The ranges handed out, which follow their cells when cells are inserted.
+        readonly List<WeakReference<Range>> ranges = new List<WeakReference<Range>>();
+        int pruneAt = 256;
         internal WorksheetClass(XlSheetType type) { this.type = type; }
 
         /// <summary>Late-bound property get of Activate activates the sheet, as a dispatch call does.</summary>
@@ -371,8 +374,19 @@ namespace Microsoft.Office.Interop.Excel
             return cell;
         }
 
+        internal void Track(Range range)
+        {
+            Range live;
+            if (ranges.Count >= pruneAt)
+            {
+                ranges.RemoveAll(w => !w.TryGetTarget(out live));
+                pruneAt = Math.Max(256, ranges.Count * 2);
+            }
+            ranges.Add(new WeakReference<Range>(range));
+        }
+
         /// <summary>Inserts blank cells over the given block, shifting the cells in its columns down (or in its rows
-        /// right); tables that the block cuts into grow, tables beyond it move along.</summary>
+        /// right); tables and ranges that the block cuts into grow, those beyond it move along.</summary>
         internal void Shift(int r1, int c1, int r2, int c2, bool right)
         {
             int n = right ? c2 - c1 + 1 : r2 - r1 + 1;
@@ -394,6 +408,8 @@ namespace Microsoft.Office.Interop.Excel
                 if (right) { if (c1 > t.C1 && c1 <= t.C2) t.C2 += n; else if (c1 <= t.C1) { t.C1 += n; t.C2 += n; } }
                 else { if (r1 > t.R1 && r1 <= t.R2) t.R2 += n; else if (r1 <= t.R1) { t.R1 += n; t.R2 += n; } }
             }
+            Range range;
+            foreach (var w in ranges) if (w.TryGetTarget(out range)) range.Follow(r1, c1, r2, c2, right, n);
             Book.Dirty();
         }
     }

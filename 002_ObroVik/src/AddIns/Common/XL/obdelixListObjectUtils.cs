@@ -44,7 +44,8 @@ namespace ObroVik.AddIns.Common.XL
                                                     oXLListRow,
                                                     null);
                 // One row already exists from Add; the remaining ARowsCount - 1 rows are inserted
-                // below it by shifting cells down. A count of 1 or less inserts nothing more.
+                // at it by shifting cells down, so the added row, and its range, move below them. A
+                // count of 1 or less inserts nothing more.
                 if (ARowsCount > 1)
                 {
                     oXLDataBodyRangeRows = oXLListRow_Range.get_Resize(ARowsCount - 1, System.Reflection.Missing.Value);
@@ -52,8 +53,8 @@ namespace ObroVik.AddIns.Common.XL
                 }
 
                 // For example, with ARowsCount 5, one row is added, four are inserted, and this
-                // range covers all five, starting at the added row.
-                oXLDataBodyRangeRows_Resized = oXLListRow_Range.get_Resize(ARowsCount, System.Reflection.Missing.Value);
+                // range covers all five, starting at the first inserted row.
+                oXLDataBodyRangeRows_Resized = oXLListRow_Range.get_Offset(1 - ARowsCount, 0).get_Resize(ARowsCount, System.Reflection.Missing.Value);
 
                 return oXLDataBodyRangeRows_Resized;
             }
