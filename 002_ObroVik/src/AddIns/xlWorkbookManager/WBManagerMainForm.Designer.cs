@@ -2016,7 +2016,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
 
             // MultiSelect Popup menu
             if (e.Button == MouseButtons.Right && Control.ModifierKeys == (Keys.None) && TL.State == TreeListState.Regular) {
-                if (thInfo.HitInfoType == HitInfoType.Cell || thInfo.HitInfoType == HitInfoType.Column) {
+                if (thInfo.Node != null && (thInfo.HitInfoType == HitInfoType.Cell || thInfo.HitInfoType == HitInfoType.Column)) {
                     SavedFocused = TL.FocusedNode;
                     int saveCurIndex = TL.TopVisibleNodeIndex;
 
@@ -2033,15 +2033,15 @@ namespace ObroVik.AddIns.xlWorkbookManager {
             }
             // Ctrl-click
             if (e.Button == MouseButtons.Left && Control.ModifierKeys == Keys.Control) {
-                if (thInfo.HitInfoType == HitInfoType.Cell || thInfo.HitInfoType == HitInfoType.Column ||
-                    thInfo.HitInfoType == HitInfoType.RowIndicator) {
+                if (thInfo.Node != null && (thInfo.HitInfoType == HitInfoType.Cell || thInfo.HitInfoType == HitInfoType.Column ||
+                    thInfo.HitInfoType == HitInfoType.RowIndicator)) {
                     thInfo.Node.Selected = !this.NodeSelection;
                 }
             }
             if (e.Button == MouseButtons.Left || e.Button == MouseButtons.Middle) {
                 if ((Control.ModifierKeys == Keys.None)) {
-                    if (thInfo.HitInfoType == HitInfoType.Cell || thInfo.HitInfoType == HitInfoType.Column ||
-                     thInfo.HitInfoType == HitInfoType.RowIndicator) {
+                    if (thInfo.Node != null && (thInfo.HitInfoType == HitInfoType.Cell || thInfo.HitInfoType == HitInfoType.Column ||
+                     thInfo.HitInfoType == HitInfoType.RowIndicator)) {
                         TL.Selection.Clear();
                         TL.FocusedNode = thInfo.Node;
                         thInfo.Node.Selected = true;
@@ -2068,8 +2068,8 @@ namespace ObroVik.AddIns.xlWorkbookManager {
 
             // Ctrl-click
             if (e.Button == MouseButtons.Left && Control.ModifierKeys == Keys.Control) {
-                if (thInfo.HitInfoType == HitInfoType.Cell || thInfo.HitInfoType == HitInfoType.Column ||
-                    thInfo.HitInfoType == HitInfoType.RowIndicator) {
+                if (thInfo.Node != null && (thInfo.HitInfoType == HitInfoType.Cell || thInfo.HitInfoType == HitInfoType.Column ||
+                    thInfo.HitInfoType == HitInfoType.RowIndicator)) {
                     this.NodeSelection = thInfo.Node.Selected;
                     if (thInfo.Node.Selected) {
                         thInfo.Node.Selected = false;
@@ -2078,8 +2078,8 @@ namespace ObroVik.AddIns.xlWorkbookManager {
             }
             if (e.Button == MouseButtons.Left || e.Button == MouseButtons.Middle) {
                 if ((Control.ModifierKeys == Keys.None)) {
-                    if (thInfo.HitInfoType == HitInfoType.Cell || thInfo.HitInfoType == HitInfoType.Column ||
-                     thInfo.HitInfoType == HitInfoType.RowIndicator) {
+                    if (thInfo.Node != null && (thInfo.HitInfoType == HitInfoType.Cell || thInfo.HitInfoType == HitInfoType.Column ||
+                     thInfo.HitInfoType == HitInfoType.RowIndicator)) {
                         if (!thInfo.Node.Selected) {
                             TL.Selection.Clear();
                             TL.FocusedNode = thInfo.Node;
