@@ -217,6 +217,41 @@ namespace WorkbookManager.Tests
         }
 
         [Fact]
+        public void TheOlderPaneRefreshesAWorkbookAddsBeforeAHiddenSheetDropsAboveARowAndCopiesAVeryHiddenSheet()
+        {
+            Workbook wb = host.App.Workbooks.Add();
+            foreach (string name in new[] { "B", "C", "V" })
+                ((Worksheet)wb.Sheets.Add(After: wb.Sheets[wb.Sheets.Count])).Name = name;
+            ((Worksheet)wb.Sheets[1]).Name = "A";
+            ((Worksheet)wb.Sheets["B"]).Visible = XlSheetVisibility.xlSheetHidden;
+            ((Worksheet)wb.Sheets["V"]).Visible = XlSheetVisibility.xlSheetVeryHidden;
+            var old = new OBDELIXExcelTaskPane1 { ExcelAppObj = host.App, Dock = DockStyle.Fill };
+            var form = new Form { Height = 600 };
+            form.Controls.Add(old);
+            form.Show();
+            old.Show();
+            tree = old.trLeft;
+            old.GetAppContents(null, false);
+            Func<string, TreeListNode> sheet = name => tree.Nodes[1].Nodes.First(n => Label(n).StartsWith(name));
+            ((Worksheet)wb.Sheets.Add(After: wb.Sheets["C"])).Name = "D";
+            old.GetAppContents(wb, false);
+            Assert.Equal(new[] { "A", "B [Hidden]", "C", "D", "V [VeryHidden]" }, Labels(tree.Nodes[1].Nodes));
+            tree.FocusedNode = sheet("B");
+            Field<BarItem>(old, "miWSheet").PerformClick();
+            string added = Names(wb)[1];
+            Assert.Equal(new[] { "A", added, "B", "C", "D", "V" }, Names(wb));
+            Click(sheet("D"));
+            UserInput.Drop(tree, new DataObject(sheet("D")), At(tree, sheet("A")), 1, DragDropEffects.Move);
+            Assert.Equal(new[] { "D", "A", added, "B", "C", "V" }, Names(wb));
+            // A very hidden sheet can't be activated, so it is selected by Ctrl+click beside the focused sheet.
+            Click(sheet("A"), sheet("V"));
+            sheet("A").Selected = false;
+            UserInput.Drop(tree, new DataObject(sheet("V")), At(tree, sheet("C"), true), 9, DragDropEffects.Copy);
+            Assert.Equal(new[] { "D", "A", added, "B", "C", "V (2)", "V" }, Names(wb));
+            Assert.All(new[] { "V", "V (2)" }, name => Assert.Equal(XlSheetVisibility.xlSheetVeryHidden, ((Worksheet)wb.Sheets[name]).Visible));
+        }
+
+        [Fact]
         public void SaveTakesEachWorkbookOnceWhetherItOrItsSheetsAreSelected()
         {
             Open(new[] { "A", "B" }, new[] { "C", "D" }, new[] { "E" });

@@ -665,12 +665,11 @@ namespace ObroVik.AddIns.xlWorkbookManager
 					int count = curNode.Nodes.Count;
 					try
 					{
-						// Deleting by a growing index while the child list gets shorter skips
-						// every second node and then runs past the end. The empty catch stops at
-						// that point, so not all old children are removed.
+						// Each deletion shortens the child list, so the first child is deleted
+						// count times.
 						for (int j = 0; j <= (count - 1); j++)
 						{
-							trLeft.DeleteNode(curNode.Nodes[j]);
+							trLeft.DeleteNode(curNode.Nodes[0]);
 						}
 					}
 					catch { }
@@ -1093,7 +1092,7 @@ namespace ObroVik.AddIns.xlWorkbookManager
 									{
 										try
 										{
-											before = sheets[selItem.GetValue(0).ToString()];
+											before = sheets[GetNodeSheetName(selItem)];
 											switch (e.Item.Tag.ToString())
 											{
 												case "200":
@@ -2833,7 +2832,8 @@ namespace ObroVik.AddIns.xlWorkbookManager
 					dragSheet = sheets[GetNodeSheetName(dragNode)];
 					// Excel cannot copy or move a very hidden sheet, so it is shown first. After
 					// the operation, the active sheet of the target workbook, which is the sheet
-					// just placed there, is set to very hidden again.
+					// just placed there, is set to very hidden again, and so is the source of a
+					// copy.
 					if (dragNode.Tag == HiddenVery)
 					{
 						dragSheet.GetType().InvokeMember("Visible", BindingFlags.SetProperty, null, dragSheet, new object[] { true });
@@ -2893,6 +2893,10 @@ namespace ObroVik.AddIns.xlWorkbookManager
 					{
 						lastSheetSelect = targetWbookCopied.ActiveSheet;
 						lastSheetSelect.GetType().InvokeMember("Visible", BindingFlags.SetProperty, null, lastSheetSelect, new object[] { Excel.XlSheetVisibility.xlSheetVeryHidden });
+						if ((e.KeyState & 8) == 8)
+						{
+							dragSheet.GetType().InvokeMember("Visible", BindingFlags.SetProperty, null, dragSheet, new object[] { Excel.XlSheetVisibility.xlSheetVeryHidden });
+						}
 					}
 				}
 				finally
@@ -2951,9 +2955,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 
 		/// <summary>
 		/// Works out the drop position from where the pointer is. A workbook row always gives
-		/// AsChild (0). A sheet row gives Above (1) whether the pointer is in the upper or the
-		/// lower half, so Below is never chosen here, and a pointer exactly on the middle line
-		/// keeps -1, which matches no case in DoCopyMove.
+		/// AsChild (0). A sheet row gives Above (1) in its lower half and Below (2) in its upper
+		/// half, and a pointer exactly on the middle line keeps -1, which matches no case in
+		/// DoCopyMove.
 		/// </summary>
 		private void trLeft_CalcNodeDragImageIndex(object sender, CalcNodeDragImageIndexEventArgs e)
 		{
@@ -2984,7 +2988,7 @@ namespace ObroVik.AddIns.xlWorkbookManager
 				if ((e.PtClient.Y < ((trLeft.CalcHitInfo(e.PtClient).Bounds.Top + trLeft.CalcHitInfo(e.PtClient).Bounds.Bottom) / 2)))
 				{
 					e.ImageIndex = 0;
-					intDropTarget = 1;
+					intDropTarget = 2;
 				}
 			}
 			dropTarget = (DropTarget)intDropTarget;
