@@ -130,6 +130,7 @@ namespace WorkbookManager.Tests
                 Assert.Equal(typeof(AddinModule).Assembly.GetName().Version.ToString(), update.CurrentVersion);
                 Assert.Equal("en-US", update.Culture.Name);
                 Assert.Equal(string.Empty, update.CheckForMSIUpdates(null));
+                Assert.StartsWith("https://", update.VersionInfoFilePath());
             }
         }
     }

@@ -248,7 +248,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
 
         string INetworkUpdate.VersionInfoFilePath()
         {
-            return "http://updates.example/autoupdate/xl-workbook-manager/version_info.xml";
+            return "https://updates.example/autoupdate/xl-workbook-manager/version_info.xml";
         }
 
         bool INetworkUpdate.CheckForUpdatesAtStartup
