@@ -505,7 +505,7 @@ namespace ObroVik.Extensions {
 						break;
 					case OBDELIXEnabledHooks.callWndProc:
 						if (messageHook == null)
-							messageHook = new ADXXLMessageHook(IntPtr.Zero, this);
+							messageHook = new ADXXLMessageHook(hostHandle, this);
 						break;
 				}
 			}
@@ -602,12 +602,10 @@ namespace ObroVik.Extensions {
 						// MA_ACTIVATEANDEAT
 						if (msg.result == 2) {
 							Point point = System.Windows.Forms.Control.MousePosition;
-							WindowsAPI.RECT rect;
-							WindowsAPI.GetWindowRect(msg.hWnd, out rect);
-							// The cursor is made relative to the window's upper-left corner and
-							// packed as y in the high word and x in the low word; for example, x =
-							// 10 and y = 20 give 0x0014000A.
-							point.Offset(-rect.Left, -rect.Top);
+							// The cursor is made relative to the window's client area and packed
+							// as y in the high word and x in the low word; for example, x = 10 and
+							// y = 20 give 0x0014000A.
+							WindowsAPI.ScreenToClient(msg.hWnd, ref point);
 							// MK_LBUTTON
 							WindowsAPI.PostMessage(msg.hWnd, WindowsAPI.WM_LBUTTONDOWN, new System.IntPtr(1), new System.IntPtr(point.X + (point.Y << 16)));
 						}

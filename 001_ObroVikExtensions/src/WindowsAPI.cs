@@ -127,6 +127,8 @@ namespace ObroVik.Extensions {
 		[DllImport("user32.dll")]
 		public static extern bool GetWindowRect(IntPtr hWnd, out RECT lpRect);
 		[DllImport("user32.dll")]
+		public static extern bool ScreenToClient(IntPtr hWnd, ref System.Drawing.Point lpPoint);
+		[DllImport("user32.dll")]
 		public static extern bool PtInRect(ref RECT lprc, POINT pt);
 		[DllImport("user32.dll")]
 		public static extern bool PostMessage(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam);
