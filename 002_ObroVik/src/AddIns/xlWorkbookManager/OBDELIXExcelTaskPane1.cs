@@ -554,7 +554,7 @@ namespace ObroVik.AddIns.xlWorkbookManager
 			barManager1.Items.AddRange(new DevExpress.XtraBars.BarItem[] {this.barBtNew, this.barBtOpen, this.barBtSave, this.barBtRefresh, this.barBtRename, this.barBtDelete, this.barBtDeleteClose, this.barBtSortAZ, this.barBtSortZA, this.miNewWBook, this.miWSheet, this.miChart, this.miMacros, this.miMacrosInt, this.miDialog, this.saveAsExecute, this.barBtnPageSetup, this.barBtnPrint, this.barButtonItem7, this.barButtonItem8, this.barBtVeryHidden, this.barBtnCloseWbook, this.barSubItem1, this.barBtn1});
 			// MaxItemId keeps new item IDs from clashing with the fixed Id values set in
 			// ControlsBarMenu.
-			barManager1.MaxItemId = 56;
+			barManager1.MaxItemId = 61;
 		}
 		#endregion
 
@@ -1366,23 +1366,28 @@ namespace ObroVik.AddIns.xlWorkbookManager
 					(valueRange as Excel.Range).Value = "Workbook";
 					(valueRange as Excel.Range).Font.Bold = true;
 					(valueRange as Excel.Range).HorizontalAlignment = Excel.XlHAlign.xlHAlignCenter;
+					ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(valueRange);
 					valueRange = range.get_Item(1, 2);
 					(valueRange as Excel.Range).Value = "Worksheet";
 					(valueRange as Excel.Range).Font.Bold = true;
 					(valueRange as Excel.Range).HorizontalAlignment = Excel.XlHAlign.xlHAlignCenter;
+					ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(valueRange);
 					valueRange = range.get_Item(1, 3);
 					(valueRange as Excel.Range).Value = "Type";
 					(valueRange as Excel.Range).Font.Bold = true;
 					(valueRange as Excel.Range).HorizontalAlignment = Excel.XlHAlign.xlHAlignCenter;
 					int row = 2;
-					// Each Range from get_Item is replaced without being released. Only the last
+					// Each Range from get_Item is released before the next one is taken; the last
 					// one is released in the finally block.
 					for (int i = this.exportResults.Count - 1; i >= 0; i--)
 					{
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(valueRange);
 						valueRange = range.get_Item(row + i, 1);
 						(valueRange as Excel.Range).Value = this.exportResults[i].WorkbookName;
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(valueRange);
 						valueRange = range.get_Item(row + i, 2);
 						(valueRange as Excel.Range).Value = this.exportResults[i].SheetName;
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(valueRange);
 						valueRange = range.get_Item(row + i, 3);
 						(valueRange as Excel.Range).Value = this.exportResults[i].Description;
 					}
@@ -2357,8 +2362,8 @@ namespace ObroVik.AddIns.xlWorkbookManager
 		}
 
 		/// <summary>
-		/// Saves every workbook that has a selected node, using FillMultiSelectArray. Errors are
-		/// swallowed.
+		/// Saves every workbook that has a selected node, using FillMultiSelectArray. An error is
+		/// shown and ends the saving.
 		/// </summary>
 		private void barBtSave_ItemClick(object sender, ItemClickEventArgs e)
 		{
@@ -2392,7 +2397,10 @@ namespace ObroVik.AddIns.xlWorkbookManager
 				trLeft.Focus();
 				GetAppContents(null, false);
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				MessageBox.Show((ex.InnerException ?? ex).Message, MessageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+			}
 		}
 
 		/// <summary>

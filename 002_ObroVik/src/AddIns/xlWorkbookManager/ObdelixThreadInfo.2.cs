@@ -117,6 +117,7 @@ namespace ObroVik.Addins.xlWorkbookManager
             // ShowDialog blocks until the dialog closes, and its result is handed back to the
             // caller.
             DialogResult _result = aboutForm.ShowDialog();
+            aboutForm.Dispose();
             aboutForm = null;
             return _result;
         }
@@ -144,8 +145,9 @@ namespace ObroVik.Addins.xlWorkbookManager
                 Consts.HelpFilename,
                 this.appObject
             );
-            ObroVik.AddIns.Templates.aboutForm aboutForm = new ObroVik.AddIns.Templates.aboutForm(regInfo);
+            ObroVik.AddIns.Templates.aboutForm aboutForm = new ObroVik.AddIns.Templates.aboutForm(regInfo, centerInControl);
             DialogResult _result = aboutForm.ShowDialog();
+            aboutForm.Dispose();
             aboutForm = null;
             return _result;
         }
@@ -165,6 +167,7 @@ namespace ObroVik.Addins.xlWorkbookManager
             );
             ObroVik.AddIns.Templates.trialForm trialForm = new ObroVik.AddIns.Templates.trialForm(regInfo);
             DialogResult _result = trialForm.ShowDialog();
+            trialForm.Dispose();
             trialForm = null;
             return _result;
 

@@ -127,15 +127,14 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                 RegKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(ARegistryPath);
             }
             // The RegKey field moves from the product key to its Settings subkey, and all values
-            // live under Settings. The Settings handle is opened twice on the existing path.
-            if (RegKey.OpenSubKey("Settings", true) == null)
+            // live under Settings; the product key's handle is closed.
+            Microsoft.Win32.RegistryKey productKey = RegKey;
+            RegKey = productKey.OpenSubKey("Settings", true);
+            if (RegKey == null)
             {
-                RegKey = RegKey.CreateSubKey("Settings");
+                RegKey = productKey.CreateSubKey("Settings");
             }
-            else
-            {
-                RegKey = RegKey.OpenSubKey("Settings", true);
-            }
+            productKey.Close();
         }
 
         #region ObroVik.AddIns.Templates.INetworkUpdate

@@ -1503,6 +1503,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
             this.edFind.Properties.Buttons[0].Width = (int)gr.MeasureString(this.edFind.Properties.Buttons[0].Caption, this.edFind.Properties.Buttons[0].Appearance.Font).Width + 1;
             this.edFind.Properties.Buttons[2].Width = (int)gr.MeasureString(this.edFind.Properties.Buttons[2].Caption, this.edFind.Properties.Buttons[2].Appearance.Font).Width + 1;
             this.edFind.Properties.Buttons[3].Width = (int)gr.MeasureString(this.edFind.Properties.Buttons[3].Caption, this.edFind.Properties.Buttons[3].Appearance.Font).Width + 1;
+            gr.Dispose();
         }
 
         private void edFind_EditValueChanged(object sender, System.EventArgs e) {
@@ -1602,7 +1603,8 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                 }
                 trLeft.Focus();
                 this.GetAppContents(null, false);
-            } catch {
+            } catch (Exception exc) {
+                ObroVik.AddIns.Common.Messages.ShowWarning((exc.InnerException ?? exc).Message, Localization.strings.ProductNameShort);
             }
         }
 
@@ -1633,8 +1635,8 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                                 this.FillSortColumn(MultiselectNode);
                             }
                         }
-                        this.trLeft.EndUpdate();
                     }
+                    this.trLeft.EndUpdate();
                     this.trLeft.BeginUnboundLoad();
                     this.trLeft.BeginSort();
                     this.trLeft.Columns[1].SortOrder = CSortOrder;
@@ -1903,6 +1905,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                         string filter2 = e.CellText.Remove(0, ind + searchText.Length);
                         e.Appearance.DrawString(e.Cache, filter2, r);
                     }
+                    f.Dispose();
                 }
                 e.Handled = true;
             }

@@ -7,8 +7,8 @@ namespace ObroVik.AddIns.xlWorkbookManager {
         internal WBManagerMainForm WBManagerPanel;
         System.ComponentModel.IContainer components;
         /// <summary>
-        /// Unmanaged UTF-16 copy of the short product name, allocated once for each pane instance.
-        /// Dispose never frees it.
+        /// Unmanaged UTF-16 copy of the short product name, allocated once for each pane instance
+        /// and freed by Dispose.
         /// </summary>
         System.IntPtr strIntPtr = System.Runtime.InteropServices.Marshal.StringToHGlobalUni(ObroVik.AddIns.xlWorkbookManager.Localization.strings.ProductNameShort);
 
@@ -39,6 +39,8 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                 if ((components != null))
                     components.Dispose();
             }
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(strIntPtr);
+            strIntPtr = System.IntPtr.Zero;
             base.Dispose(disposing);
         }
         /// <summary>
