@@ -1905,8 +1905,8 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                         string filter2 = e.CellText.Remove(0, ind + searchText.Length);
                         e.Appearance.DrawString(e.Cache, filter2, r);
                     }
-                    f.Dispose();
                 }
+                f.Dispose();
                 e.Handled = true;
             }
         }
