@@ -1,4 +1,4 @@
-// The add-in's jobs as Excel starts them (shared/JOBS.md, jobs 1 to 7), through the example host.
+// The add-in's jobs as Excel starts them, through the example host.
 using System;
 using System.Linq;
 using System.Windows.Forms;

@@ -1,4 +1,4 @@
-// The add-in's common library (xlWorkbookManager/src/AddIns/Common, Templates; shared/JOBS.md, jobs 5 and 31 to 34).
+// The add-in's common library (xlWorkbookManager/src/AddIns/Common, Templates).
 using System;
 using System.Collections.Generic;
 using System.Globalization;

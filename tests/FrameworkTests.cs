@@ -1,4 +1,4 @@
-// The framework's own rules (shared/JOBS.md, jobs 29 and 30): the module's lifecycle, the task pane
+// The framework's own rules: the module's lifecycle, the task pane
 // items and the hooks that can't be made here.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// The pane's editing jobs (shared/JOBS.md, jobs 15 to 20) through the toolbar, the menu, the keys and the
+// The pane's editing jobs through the toolbar, the menu, the keys and the
 // tree, and the rules they rest on: the selection reduced to workbooks, Excel following the tree's sort
 // order, the drop position.
 using System;
@@ -256,7 +256,7 @@ namespace WorkbookManager.Tests
         {
             Open(new[] { "A", "B" }, new[] { "C", "D" }, new[] { "E" });
             var saved = new List<string>();
-            ((ApplicationClass)host.App).WorkbookAfterSave += (wb, ok) => saved.Add(Path.GetFileNameWithoutExtension(wb.Name));
+            host.App.WorkbookAfterSave += (wb, ok) => saved.Add(Path.GetFileNameWithoutExtension(wb.Name));
             Dialogs.AnswerFileName = () => Path.Combine(dir, "f" + saved.Count);
             Click(Node(pane, "Book2"), Node(pane, "Book2", "A"), Node(pane, "Book3", "C"), Node(pane, "Book3", "D"));
             pane.barBtSave.PerformClick();

@@ -1,4 +1,4 @@
-// The workbook manager pane's tools (shared/JOBS.md, jobs 21 to 28), behind the licence check.
+// The workbook manager pane's tools, behind the licence check.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -204,16 +204,16 @@ namespace WorkbookManager.Tests
                     UserInput.Type(pane.edFind.TextBox, text);
                     UserInput.Key(pane.edFind.TextBox, Keys.Enter);
                 };
-                search("close27");
+                search("close");
                 region.Controls.OfType<Panel>().Single().Controls.OfType<Button>().Single().PerformClick();
                 Assert.False(region.Visible || manager.enableTaskPane);
-                Assert.Equal(new[] { "close27" }, manager.Reg.edFind);
+                Assert.Equal(new[] { "close" }, manager.Reg.edFind);
                 pane = host.OpenPane();
-                search("hide27");
+                search("hide");
                 host.App.Workbooks[1].Close(false);
                 WorkbookWindowDestroyed();
                 Assert.False(region.Visible);
-                Assert.Equal(new[] { "hide27", "close27" }, manager.Reg.edFind);
+                Assert.Equal(new[] { "hide", "close" }, manager.Reg.edFind);
             }
         }
 

@@ -180,16 +180,16 @@ namespace DevExpress.XtraTreeList
             if (node == null || list.Contains(node)) return;
             if (!tree.OptionsSelection.MultiSelect) list.Clear();
             list.Add(node);
-            tree.SelectionChangedBy();
+            tree.RaiseSelectionChanged();
         }
-        public void Remove(TreeListNode node) { if (list.Remove(node)) tree.SelectionChangedBy(); }
-        public void Clear() { if (list.Count == 0) return; list.Clear(); tree.SelectionChangedBy(); }
+        public void Remove(TreeListNode node) { if (list.Remove(node)) tree.RaiseSelectionChanged(); }
+        public void Clear() { if (list.Count == 0) return; list.Clear(); tree.RaiseSelectionChanged(); }
         internal void Set(IEnumerable<TreeListNode> nodes)
         {
             var now = nodes.Distinct().ToList();
             if (now.SequenceEqual(list)) return;
             list.Clear(); list.AddRange(now);
-            tree.SelectionChangedBy();
+            tree.RaiseSelectionChanged();
         }
         public IEnumerator GetEnumerator() { return list.ToList().GetEnumerator(); }
     }
