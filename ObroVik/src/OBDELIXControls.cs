@@ -107,7 +107,7 @@ namespace ObroVik.MSO {
 
 		/// <summary>Ties the button to the host's button: its clicks come here.</summary>
 		internal void Attach(CommandBarButton button) {
-			button.Style = (MsoButtonStyle)(int)Style;
+			button.Style = (MsoButtonStyle)Style;
 			button.Click += delegate(CommandBarButton Ctrl, ref bool CancelDefault) {
 				try {
 					if (Click != null)

@@ -188,8 +188,8 @@ namespace ObroVik.Extensions {
 					// focus gets the keystroke through the normal chain and keeps its own keyboard
 					// handling.
 					if (ActiveFormHandle != IntPtr.Zero) {
-						int state = (int)WindowsAPI.GetWindowLongCheckUnicode(ActiveFormHandle, WindowsAPI.GWL_STYLE);
-						if ((state & WindowsAPI.WS_CHILD) == 0)
+						int style = (int)WindowsAPI.GetWindowLongCheckUnicode(ActiveFormHandle, WindowsAPI.GWL_STYLE);
+						if ((style & WindowsAPI.WS_CHILD) == 0)
 							return WindowsAPI.CallNextHookEx(HookHandle, code, wParam, lParam);
 					}
 
@@ -413,15 +413,13 @@ namespace ObroVik.Extensions {
 						case WindowsAPI.WM_ACTIVATE:
 							if (WindowsAPI.GetClassName(msg.hWnd) == "XLMAIN") {
 								// LOWORD of wParam is the activation state and HIWORD the
-								// minimized flag. Despite the names, HiC holds the low word and
-								// LoC the high word; for example, 0x00010001 gives HiC = 1 and LoC
-								// = 1.
-								int HiC = (((int)msg.wParam) & 0xFFFF);
-								int LoC = (((int)msg.wParam) >> 16);
+								// minimized flag.
+								int activation = (((int)msg.wParam) & 0xFFFF);
+								int minimized = (((int)msg.wParam) >> 16);
 								// When the main window is activated and not minimized, the form
 								// that had focus at deactivation gets the custom command once, and
 								// the remembered handle is then cleared.
-								if (HiC != 0 && LoC == 0) {
+								if (activation != 0 && minimized == 0) {
 									if (ActiveControl != IntPtr.Zero) {
 										WindowsAPI.PostMessage(ActiveControl, (int)SubclassMessages.msgObdelixCommand, new IntPtr(44), IntPtr.Zero);
 										ActiveControl = IntPtr.Zero;
@@ -447,7 +445,7 @@ namespace ObroVik.Extensions {
 							break;
 					}
 				}
-				return WindowsAPI.CallNextHookEx((int)HookHandle, code, wParam, lParam);
+				return WindowsAPI.CallNextHookEx(HookHandle, code, wParam, lParam);
 			}
 			catch (Exception err) {
 				Log.AddException(err.Message, String.Format("ADXXLMessageHook.CallbackFunction code = {0}, wParam = {1},  lParam = {2} \n{3}", code, wParam, lParam, err.StackTrace));
@@ -700,7 +698,7 @@ namespace ObroVik.Extensions {
 							break;
 					}
 				}
-				return WindowsAPI.CallNextHookEx((int)HookHandle, code, wParam, lParam);
+				return WindowsAPI.CallNextHookEx(HookHandle, code, wParam, lParam);
 			}
 			catch (Exception err) {
 				Log.AddException(err.Message, String.Format("ADXWDMessageHook.CallbackFunction code = {0}, wParam = {1},  lParam = {2} \n{3}", code, wParam, lParam, err.StackTrace));
