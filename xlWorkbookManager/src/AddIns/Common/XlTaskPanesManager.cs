@@ -53,7 +53,7 @@ namespace ObroVik.AddIns.Common {
         {
             if (formsManager != null)
             {
-                if (((OBDELIXExcelTaskPanesManager)formsManager) != null)
+                if (formsManager != null)
                 {
                     try
                     {
@@ -66,7 +66,7 @@ namespace ObroVik.AddIns.Common {
                                                         BindingFlags.NonPublic, null,
                                                         formsManager,
                                                         new object[] { });
-                        ((OBDELIXExcelTaskPanesManager)formsManager).Dispose();
+                        formsManager.Dispose();
                         // Cleared so the FormsManager getter builds a fresh manager if panes are
                         // requested after disposal.
                         formsManager = null;

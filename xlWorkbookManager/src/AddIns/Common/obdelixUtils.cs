@@ -33,8 +33,8 @@ namespace ObroVik.AddIns.Common
             Assembly assemblyInstance = Assembly.GetExecutingAssembly();
             // CodeBase is a file URI; its path is escaped, so it is unescaped before taking the
             // folder.
-            var assemblyFileInfo = new UriBuilder(assemblyInstance.CodeBase);
-            string executingAssemblyPathName = Uri.UnescapeDataString(assemblyFileInfo.Path);
+            var codeBaseUri = new UriBuilder(assemblyInstance.CodeBase);
+            string executingAssemblyPathName = Uri.UnescapeDataString(codeBaseUri.Path);
             appDir = Path.GetDirectoryName(executingAssemblyPathName);
             return appDir;
         }
@@ -53,7 +53,7 @@ namespace ObroVik.AddIns.Common
             catch (COMException e)
             {
                 //0x800401E3
-                if (unchecked((int)-2147221021) == e.ErrorCode)
+                if (-2147221021 == e.ErrorCode)
                 {
                     oRes = null;
                 }

@@ -59,7 +59,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                    item.AllowedDropPositions = (ObroVik.XL.OBDELIXExcelAllowedDropPositions)12;
                    item.IsDragDropAllowed = true;
                    item.IsHiddenStateAllowed = false;
-                   item.Position = (ObroVik.XL.OBDELIXExcelTaskPanePosition)6;
+                   item.Position = ObroVik.XL.OBDELIXExcelTaskPanePosition.Right;
                    item.RegionBorder = ObroVik.XL.OBDELIXRegionBorderStyle.None;
                    item.RestoreFromMinimizedState = true;
                    item.CloseButton = true;
@@ -288,7 +288,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
             ObroVik.AddIns.Common.XL.ExcelVersion.excel2010)
         {
             if (result)
-                ShowFindPanel();
+                ShowSingleForm();
             else
                 if (singleForm != null && singleForm.Visible)
                 {
@@ -304,7 +304,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
         }
     }
 
-    private void ShowFindPanel()
+    private void ShowSingleForm()
     {
         if (singleForm == null)
         {
@@ -353,7 +353,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
     {
         bool result = ws.ProtectContents;
         if (result)
-            ObroVik.AddIns.Common.Messages.ShowWarning((int)ObroVik.AddIns.Common.XL.obdelixExcelUtils.Application.appVersion >= 12 ? ObroVik.AddIns.Templates.Localization.messages.ProtectedSheet : ObroVik.AddIns.Templates.Localization.messages.ProtectedSheetExcel2000,
+            ObroVik.AddIns.Common.Messages.ShowWarning(ObroVik.AddIns.Common.XL.obdelixExcelUtils.Application.appVersion >= ObroVik.AddIns.Common.XL.ExcelVersion.EXCEL_2007 ? ObroVik.AddIns.Templates.Localization.messages.ProtectedSheet : ObroVik.AddIns.Templates.Localization.messages.ProtectedSheetExcel2000,
                 ObroVik.AddIns.xlWorkbookManager.Localization.strings.ProductNameShort);
         return result;
     }

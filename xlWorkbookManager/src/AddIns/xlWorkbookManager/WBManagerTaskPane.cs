@@ -59,7 +59,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
             // WM_MOUSEWHEEL
             if (m.Msg == 0x020A)
             {
-                m.Result = (System.IntPtr)0;
+                m.Result = System.IntPtr.Zero;
                 return;
             }
 

@@ -43,7 +43,7 @@ namespace ObroVik.AddIns.Common.XL
                     throw new EObdelixExcelUtilsException(string.Format("Index {0} is out of bounds", index), 204);
 
                 Excel.Range result = null;
-                Excel.Range RR = null;
+                Excel.Range firstRow = null;
                 try
                 {
                     int currentRowsSize = RowsPerBlock;
@@ -57,14 +57,14 @@ namespace ObroVik.AddIns.Common.XL
 
                     // Block n starts at row (n - 1) * RowsPerBlock + 1, so block 2 of size 4
                     // starts at row 5.
-                    RR = (Excel.Range)this.Range.Rows[(index - 1) * RowsPerBlock + 1, System.Reflection.Missing.Value];
-                    result = RR.get_Resize(currentRowsSize, System.Reflection.Missing.Value);
+                    firstRow = (Excel.Range)this.Range.Rows[(index - 1) * RowsPerBlock + 1, System.Reflection.Missing.Value];
+                    result = firstRow.get_Resize(currentRowsSize, System.Reflection.Missing.Value);
                     
                     return result;
                 }
                 finally
                 {
-                    obdelixUtils.ReleaseComObject(RR);
+                    obdelixUtils.ReleaseComObject(firstRow);
                 }
             }
         }

@@ -141,7 +141,7 @@ namespace ObroVik.AddIns.Common.XL
         /// </summary>
         public static void Resize(object AListObject, int ADataBodyRangeRowSize, int ADataBodyRangeColumnSize)
         {
-            Excel.Range oRangeHeaderRow = null;
+            Excel.Range oNewRange = null;
             Excel.Range oRange = null;
             Excel.Range oRangeRow = null;
 
@@ -163,13 +163,13 @@ namespace ObroVik.AddIns.Common.XL
                 oRangeRow = (Excel.Range)oRange.Rows[1, System.Reflection.Missing.Value];
 
                 // For example, 10 data rows and 3 columns with a header gives an 11 by 3 range.
-                oRangeHeaderRow = oRangeRow.get_Resize(ADataBodyRangeRowSize + iHeaderRangeRowsSize, ADataBodyRangeColumnSize);
-                Resize(AListObject, oRangeHeaderRow);
+                oNewRange = oRangeRow.get_Resize(ADataBodyRangeRowSize + iHeaderRangeRowsSize, ADataBodyRangeColumnSize);
+                Resize(AListObject, oNewRange);
             }
             finally
             {
                 obdelixUtils.ReleaseComObject(oRange);
-                obdelixUtils.ReleaseComObject(oRangeHeaderRow);
+                obdelixUtils.ReleaseComObject(oNewRange);
                 obdelixUtils.ReleaseComObject(oRangeRow);
             }
         }
