@@ -415,7 +415,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
         private bool NeedRestoreFocused;
         private bool NodeSelection;
         private bool FindClick;
-        private int index;
+        private int editNodeImageIndex;
         private string editName;
         private string newName;
         private TreeListNode editNode;
@@ -465,7 +465,6 @@ namespace ObroVik.AddIns.xlWorkbookManager {
             this.taskPaneTemplate1.ShowLogoSeparationLine = false;
 
             this.Reg = new obdelixRegistry(AddinManager.Getinstance().Module.RegistryKey);
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(WBManagerTaskPane));
 
             this.trLeft.Painter.NodeDragImages.Images.Clear();
             System.Drawing.Image image = resourcePng.ArrowForDragAndDrop;
@@ -956,12 +955,12 @@ namespace ObroVik.AddIns.xlWorkbookManager {
         }
 
         internal void RegistrySave() {
-            String[] EditHeal = new String[] { };
+            String[] searchHistory = new String[] { };
             for (int i = 0; i <= this.edFind.Properties.Items.Count - 1; i++) {
-                Array.Resize(ref EditHeal, i + 1);
-                EditHeal[i] = this.edFind.Properties.Items[i].ToString();
+                Array.Resize(ref searchHistory, i + 1);
+                searchHistory[i] = this.edFind.Properties.Items[i].ToString();
             }
-            this.Reg.edFind = EditHeal;
+            this.Reg.edFind = searchHistory;
         }
 
         internal void RegistryLoad() {
@@ -994,7 +993,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                     var workbooks = excelApp.Workbooks;
                     if (workbooks != null) {
                         try {
-                            res = ((System.Int32)  workbooks.Count);
+                            res = workbooks.Count;
                         } finally {
                             ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(workbooks);
                         }
@@ -1013,7 +1012,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                 string CActiveWorkSheet = string.Empty;
 
                 if (isOpenWBExists()) {
-                    var activeWorkbook = ((Microsoft.Office.Interop.Excel.Application)excelApp).ActiveWorkbook;
+                    var activeWorkbook = excelApp.ActiveWorkbook;
                     if (activeWorkbook != null) {
                         try {
                             CActiveWorkBook = activeWorkbook.Name;
@@ -1022,7 +1021,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                         }
                     }
 
-                    object activeSheet = ((Microsoft.Office.Interop.Excel.Application)excelApp).ActiveSheet;
+                    object activeSheet = excelApp.ActiveSheet;
                     if (activeSheet != null) {
                         try {
                             CActiveWorkSheet = (System.String)activeSheet.GetType().InvokeMember("Name", System.Reflection.BindingFlags.GetProperty, null, activeSheet, null);
@@ -1035,7 +1034,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                 if (Wb == null) {
                     this.trLeft.ClearNodes();
                     for (int i = 1; i <= WorkBooksCount(); i++) {
-                        var workbook = ((Microsoft.Office.Interop.Excel.Application)excelApp).Workbooks[i];
+                        var workbook = excelApp.Workbooks[i];
                         if (workbook != null) {
                             try {
                                 TreeListNode TLwb = trLeft.AppendNode(new object[] { workbook.Name}, null);
@@ -1117,9 +1116,9 @@ namespace ObroVik.AddIns.xlWorkbookManager {
 
         private void EnableItemMemuButton() {
             TreeListMultiSelection TlMS = this.trLeft.Selection;
-            bool b1 = false; // Hidden
-            bool b2 = false; // Visible
-            bool b3 = false; // Visible WB
+            bool anyHiddenSheet = false;
+            bool anyVisibleSheet = false;
+            bool anyHiddenWorkbook = false;
             bool bTopLevel = true;
 
             if (TlMS.Count == 1) {
@@ -1127,23 +1126,23 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                 if (TlMS[0].Level == 0) {
                     foreach (TreeListNode Node in TlMS[0].Nodes) {
                         if (Node.Tag == Hidden || Node.Tag == HiddenVery) {
-                            b1 = true;
+                            anyHiddenSheet = true;
                         } else {
-                            b2 = true;
+                            anyVisibleSheet = true;
                         }
                     }
                     if (TlMS[0].Tag == WBHidden) {
-                        b3 = true;
+                        anyHiddenWorkbook = true;
                     }
                 } else {
 
                     if (TlMS[0].Tag == Hidden || TlMS[0].Tag == HiddenVery) {
-                        b1 = true;
+                        anyHiddenSheet = true;
                     } else {
-                        b2 = true;
+                        anyVisibleSheet = true;
                     }
                     if (TlMS[0].ParentNode.Tag == WBHidden) {
-                        b3 = true;
+                        anyHiddenWorkbook = true;
                     }
 
                 }
@@ -1166,26 +1165,26 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                         top += 1;
                         foreach (TreeListNode Node in TlMS[i].Nodes) {
                             if (Node.Tag == Hidden || Node.Tag == HiddenVery) {
-                                b1 = true;
+                                anyHiddenSheet = true;
                             } else {
-                                b2 = true;
+                                anyVisibleSheet = true;
                             }
                         }
                         if (TlMS[i].Tag == WBHidden) {
-                            b3 = true;
+                            anyHiddenWorkbook = true;
                         }
                     } else {
                         if (TlMS[i].Tag == Hidden || TlMS[i].Tag == HiddenVery) {
-                            b1 = true;
+                            anyHiddenSheet = true;
                         } else {
-                            b2 = true;
+                            anyVisibleSheet = true;
                         }
                         if (lastparentid != TlMS[i].ParentNode.Id) {
                             parenttop += 1;
                         }
                         lastparentid = TlMS[i].ParentNode.Id;
                         if (TlMS[i].ParentNode.Tag == WBHidden) {
-                            b3 = true;
+                            anyHiddenWorkbook = true;
                         }
                     }
 
@@ -1199,13 +1198,13 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                 this.saveAsExecute.Enabled = false;
             }
 
-            this.barBtSortAZ.Enabled = !b3;
-            this.barBtSortZA.Enabled = !b3;
+            this.barBtSortAZ.Enabled = !anyHiddenWorkbook;
+            this.barBtSortZA.Enabled = !anyHiddenWorkbook;
 
-            this.barBtVeryHidden.Enabled = b2;
-            this.barButtonItem8.Enabled = b2;
+            this.barBtVeryHidden.Enabled = anyVisibleSheet;
+            this.barButtonItem8.Enabled = anyVisibleSheet;
 
-            this.barButtonItem7.Enabled = b1;
+            this.barButtonItem7.Enabled = anyHiddenSheet;
 
             this.miChart.Enabled = bTopLevel;
             this.miWSheet.Enabled = bTopLevel;
@@ -1250,32 +1249,32 @@ namespace ObroVik.AddIns.xlWorkbookManager {
         }
 
         private object[] FillMultiSelectArray() {
-            TreeListMultiSelection UsedRangMultiSelect = this.trLeft.Selection;
+            TreeListMultiSelection selection = this.trLeft.Selection;
             object[] MultiselectArray = new object[] { };
             int j = 0;
-            for (int i = 0; i < UsedRangMultiSelect.Count; i++) {
-                if (UsedRangMultiSelect[i].Level == 0) {
+            for (int i = 0; i < selection.Count; i++) {
+                if (selection[i].Level == 0) {
                     Array.Resize(ref MultiselectArray, j + 1);
-                    MultiselectArray[j] = UsedRangMultiSelect[i];
+                    MultiselectArray[j] = selection[i];
                     j++;
                 } else {
-                    if (UsedRangMultiSelect[i].ParentNode.Selected) {
+                    if (selection[i].ParentNode.Selected) {
                     } else {
                         if (i != 0) {
-                            if (UsedRangMultiSelect[i - 1].Level == 0) {
+                            if (selection[i - 1].Level == 0) {
                                 Array.Resize(ref MultiselectArray, j + 1);
-                                MultiselectArray[j] = UsedRangMultiSelect[i].ParentNode;
+                                MultiselectArray[j] = selection[i].ParentNode;
                                 j++;
                             } else {
-                                if (UsedRangMultiSelect[i].ParentNode.Id != UsedRangMultiSelect[i - 1].ParentNode.Id) {
+                                if (selection[i].ParentNode.Id != selection[i - 1].ParentNode.Id) {
                                     Array.Resize(ref MultiselectArray, j + 1);
-                                    MultiselectArray[j] = UsedRangMultiSelect[i].ParentNode;
+                                    MultiselectArray[j] = selection[i].ParentNode;
                                     j++;
                                 }
                             }
                         } else {
                             Array.Resize(ref MultiselectArray, j + 1);
-                            MultiselectArray[j] = UsedRangMultiSelect[i].ParentNode;
+                            MultiselectArray[j] = selection[i].ParentNode;
                             j++;
                         }
                     }
@@ -1609,8 +1608,8 @@ namespace ObroVik.AddIns.xlWorkbookManager {
         }
 
         private void Sort_Click(object sender, DevExpress.XtraBars.ItemClickEventArgs e) {
-            TreeListMultiSelection UsedRangMultiSelect = this.trLeft.Selection;
-            if (UsedRangMultiSelect.Count > 0) {
+            TreeListMultiSelection selection = this.trLeft.Selection;
+            if (selection.Count > 0) {
                 System.Windows.Forms.SortOrder CSortOrder = System.Windows.Forms.SortOrder.None;
                 try {
                     if (e.Item.Tag.ToString() == "400") {
@@ -1624,8 +1623,8 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                     this.trLeft.BeginUpdate();
                     this.trLeft.Columns[1].SortOrder = System.Windows.Forms.SortOrder.None;
 
-                    for (int j = 0; j < UsedRangMultiSelect.Count; j++) {
-                        TreeListNode MultiselectNode = UsedRangMultiSelect[j];
+                    for (int j = 0; j < selection.Count; j++) {
+                        TreeListNode MultiselectNode = selection[j];
                         if (MultiselectNode != null && MultiselectNode.Tag != this.WBHidden && (MultiselectNode.ParentNode == null || MultiselectNode.ParentNode.Tag != WBHidden)) {
                             if (MultiselectNode.Level == 1) {
                                 if (!MultiselectNode.ParentNode.Selected) {
@@ -1660,23 +1659,20 @@ namespace ObroVik.AddIns.xlWorkbookManager {
 
         internal void CommonOpenItemClick(object sender, DevExpress.XtraBars.ItemClickEventArgs e) {
 
-            if ((int)obdelixExcelUtils.Application.appVersion <= 14) {
+            if (obdelixExcelUtils.Application.appVersion <= ExcelVersion.EXCEL_2010) {
                 excelApp.ScreenUpdating = false;
             }
            
             try {
                 this.CloseXlEvent = true;
 
-                DevExpress.XtraBars.BarItem Itt;
-
-                Itt = e.Item;
-                System.IO.FileInfo fl = new System.IO.FileInfo(Itt.Description);
+                System.IO.FileInfo fl = new System.IO.FileInfo(e.Item.Description);
                 if (fl.Exists) {
                     var workbooks = excelApp.Workbooks;
                     if (workbooks != null) {
                         try {
                             try {
-                                workbooks.GetType().InvokeMember("Open", System.Reflection.BindingFlags.InvokeMethod, null, workbooks, new object[] { Itt.Description} );
+                                workbooks.GetType().InvokeMember("Open", System.Reflection.BindingFlags.InvokeMethod, null, workbooks, new object[] { e.Item.Description} );
                             } catch (Exception exc) {
                                 ObroVik.AddIns.Common.Messages.ShowWarning(new ObdelixHelper.API.WindowWrapper(this.Handle), exc.Message, ObroVik.AddIns.xlWorkbookManager.Localization.strings.ProductNameShort);
                             }
@@ -1686,11 +1682,11 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                         }
                     }
                 } else {
-                    ObroVik.AddIns.Common.Messages.ShowWarning(new ObdelixHelper.API.WindowWrapper(this.Handle), string.Format(Localization.messages.msgFileExsistsFormat, Itt.Description), ObroVik.AddIns.xlWorkbookManager.Localization.strings.ProductNameShort);
+                    ObroVik.AddIns.Common.Messages.ShowWarning(new ObdelixHelper.API.WindowWrapper(this.Handle), string.Format(Localization.messages.msgFileExsistsFormat, e.Item.Description), ObroVik.AddIns.xlWorkbookManager.Localization.strings.ProductNameShort);
                 }
             } finally {
                 this.CloseXlEvent = false;
-                if ((int)obdelixExcelUtils.Application.appVersion <= 14) {
+                if (obdelixExcelUtils.Application.appVersion <= ExcelVersion.EXCEL_2010) {
                     excelApp.ScreenUpdating = true;
                 }
             }
@@ -1741,13 +1737,13 @@ namespace ObroVik.AddIns.xlWorkbookManager {
             Microsoft.Office.Interop.Excel.Workbooks list = excelApp.Workbooks;
             if (list != null) {
                 try {
-                    if ((int)obdelixExcelUtils.Application.appVersion <= 14) {
+                    if (obdelixExcelUtils.Application.appVersion <= ExcelVersion.EXCEL_2010) {
                         this.ExcelApp.ScreenUpdating = false;
                     }
-                    TreeListMultiSelection UsedRangMultiSelect = tl.Selection;
-                    for (int j = 0; j < UsedRangMultiSelect.Count; j++) {
+                    TreeListMultiSelection selection = tl.Selection;
+                    for (int j = 0; j < selection.Count; j++) {
                         // Each sheet dropped after a row goes right after it, so those are placed last first.
-                        dragNode = UsedRangMultiSelect[this.dropTarget == DropTarget.Above ? UsedRangMultiSelect.Count - 1 - j : j];
+                        dragNode = selection[this.dropTarget == DropTarget.Above ? selection.Count - 1 - j : j];
                         try {
                             if (dragNode != null && dragNode.Level == 1 && !dragNode.ParentNode.Selected) {
                                 DoCopyMove(e, dragNode, targetNode, list);
@@ -1768,7 +1764,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                 } finally {
                     this.GetAppContents(null, true);
                     this.dosort = false;
-                    if ((int)obdelixExcelUtils.Application.appVersion <= 14) {
+                    if (obdelixExcelUtils.Application.appVersion <= ExcelVersion.EXCEL_2010) {
                         this.ExcelApp.ScreenUpdating = true;
                     }
                     ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(list);
@@ -1794,14 +1790,12 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                 e.ImageIndex = -1;
             } else {
                 TreeListNode hoveredNode = e.Node;
-                object Data = e.DragArgs.Data.GetData(typeof(TreeListNode));
 
                 if (hoveredNode.Level == 0) {
                     e.ImageIndex = 0;
                     index = (int)DropTarget.AsChild;
                 } else {
-                    Point location = e.PtClient;
-                    if (location.Y > (this.trLeft.CalcHitInfo(e.PtClient).Bounds.Top + this.trLeft.CalcHitInfo(e.PtClient).Bounds.Bottom) / 2) {
+                    if (e.PtClient.Y > (this.trLeft.CalcHitInfo(e.PtClient).Bounds.Top + this.trLeft.CalcHitInfo(e.PtClient).Bounds.Bottom) / 2) {
                         e.ImageIndex = 0;
                         index = (int)DropTarget.Above;
                     }
@@ -1819,7 +1813,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                 (e.Node.ParentNode != null && e.Node.ParentNode.Tag == WBHidden)) {
                 if (e.Node.Selected) {
                     if (e.Node.Focused) {
-                        if ((int)obdelixExcelUtils.Application.appVersion <= 14) {
+                        if (obdelixExcelUtils.Application.appVersion <= ExcelVersion.EXCEL_2010) {
                             e.Appearance.ForeColor = Color.LightGray;
                         } else {
                             e.Appearance.ForeColor = Color.Gray;
@@ -1829,7 +1823,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                     }
                 } else {
                     if (e.Node.Focused) {
-                        if ((int)obdelixExcelUtils.Application.appVersion <= 14) {
+                        if (obdelixExcelUtils.Application.appVersion <= ExcelVersion.EXCEL_2010) {
                             e.Appearance.ForeColor = Color.LightGray;
                         } else {
                             e.Appearance.ForeColor = Color.Gray;
@@ -1841,7 +1835,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
             }
 
             if (this.trLeft.Focused == false && e.Node.Focused) {
-                if ((int)obdelixExcelUtils.Application.appVersion > 14) {
+                if (obdelixExcelUtils.Application.appVersion > ExcelVersion.EXCEL_2010) {
                     e.Appearance.BackColor = Color.FromArgb(235, 235, 235);
                     e.Appearance.ForeColor = Color.Empty;
                 } else {
@@ -1870,20 +1864,20 @@ namespace ObroVik.AddIns.xlWorkbookManager {
            
                     r.X += 3;
                     searchText = e.CellText.Substring(ind, searchText.Length);
-                    string filter = e.CellText.Remove(ind, searchText.Length);
+                    string after = e.CellText.Remove(ind, searchText.Length);
                     e.Graphics.FillRectangle(System.Drawing.Brushes.Gold, r.X, r.Y + 2, r.Width, r.Height - 4);
                     e.Appearance.DrawString(e.Cache, searchText, r, f, System.Drawing.Brushes.Black, e.Appearance.GetStringFormat());
                     r.X += e.Cache.CalcTextSize(searchText, f, e.Appearance.GetStringFormat(), e.Bounds.Width).ToSize().Width;
                     e.Graphics.FillRectangle(e.Appearance.GetBackBrush(e.Cache), r);
-                    e.Appearance.DrawString(e.Cache, filter, r);
+                    e.Appearance.DrawString(e.Cache, after, r);
 
                 } else {
                     if (ind == (e.CellText.Length - searchText.Length)) {
                         r.X += 3;
                         searchText = e.CellText.Substring(ind, searchText.Length);
-                        string filter = e.CellText.Remove(ind, searchText.Length);
-                        e.Appearance.DrawString(e.Cache, filter, r);
-                        r.X += e.Cache.CalcTextSize(filter, e.Appearance.GetFont(), e.Appearance.GetStringFormat(), e.Bounds.Width).ToSize().Width;
+                        string before = e.CellText.Remove(ind, searchText.Length);
+                        e.Appearance.DrawString(e.Cache, before, r);
+                        r.X += e.Cache.CalcTextSize(before, e.Appearance.GetFont(), e.Appearance.GetStringFormat(), e.Bounds.Width).ToSize().Width;
 
                         e.Graphics.FillRectangle(System.Drawing.Brushes.Gold, r.X, r.Y + 2, r.Width, r.Height - 4);
                         e.Appearance.DrawString(e.Cache, searchText, r, f, System.Drawing.Brushes.Black, e.Appearance.GetStringFormat());
@@ -1893,17 +1887,17 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                     } else {
                         r.X += 3;
                         searchText = e.CellText.Substring(ind, searchText.Length);
-                        string filter1 = e.CellText.Remove(ind);
-                        e.Appearance.DrawString(e.Cache, filter1, r);
-                        r.X += e.Cache.CalcTextSize(filter1, e.Appearance.GetFont(), e.Appearance.GetStringFormat(), e.Bounds.Width).ToSize().Width;
+                        string before = e.CellText.Remove(ind);
+                        e.Appearance.DrawString(e.Cache, before, r);
+                        r.X += e.Cache.CalcTextSize(before, e.Appearance.GetFont(), e.Appearance.GetStringFormat(), e.Bounds.Width).ToSize().Width;
 
                         e.Graphics.FillRectangle(System.Drawing.Brushes.Gold, r.X, r.Y + 2, r.Width, r.Height - 4);
                         e.Appearance.DrawString(e.Cache, searchText, r, f, System.Drawing.Brushes.Black, e.Appearance.GetStringFormat());
                         r.X += e.Cache.CalcTextSize(searchText, f, e.Appearance.GetStringFormat(), e.Bounds.Width).ToSize().Width;
 
                         e.Graphics.FillRectangle(e.Appearance.GetBackBrush(e.Cache), r);
-                        string filter2 = e.CellText.Remove(0, ind + searchText.Length);
-                        e.Appearance.DrawString(e.Cache, filter2, r);
+                        string after = e.CellText.Remove(0, ind + searchText.Length);
+                        e.Appearance.DrawString(e.Cache, after, r);
                     }
                 }
                 f.Dispose();
@@ -1954,7 +1948,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
 
             editNode = trLeft.FocusedNode;
 
-            index = editNode.StateImageIndex;
+            editNodeImageIndex = editNode.StateImageIndex;
             editName = GetNodeSheetName(editNode);
             this.trLeft.ActiveEditor.EditValue = editName;
             editNode.StateImageIndex = 8;
@@ -1970,7 +1964,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                 newName = string.Empty;
             }
             SetNewName(editNode);
-            editNode.StateImageIndex = index;
+            editNode.StateImageIndex = editNodeImageIndex;
 
             this.barBtRename.Enabled = true;
             this.barBtDeleteClose.Enabled = true;
@@ -2021,7 +2015,6 @@ namespace ObroVik.AddIns.xlWorkbookManager {
             if (e.Button == MouseButtons.Right && Control.ModifierKeys == (Keys.None) && TL.State == TreeListState.Regular) {
                 if (thInfo.Node != null && (thInfo.HitInfoType == HitInfoType.Cell || thInfo.HitInfoType == HitInfoType.Column)) {
                     SavedFocused = TL.FocusedNode;
-                    int saveCurIndex = TL.TopVisibleNodeIndex;
 
                     if (TL.Selection.Count < 1 || (!thInfo.Node.Selected)) {
                         TL.Selection.Clear();
@@ -2098,13 +2091,13 @@ namespace ObroVik.AddIns.xlWorkbookManager {
             int ShortcutItemPresed;
             ShortcutItemPresed = (int)e.KeyCode;
             if (e.Control) {
-                ShortcutItemPresed = ShortcutItemPresed + 131072;
+                ShortcutItemPresed = ShortcutItemPresed + (int)Keys.Control;
             }
             if (e.Alt) {
-                ShortcutItemPresed = ShortcutItemPresed + 262144;
+                ShortcutItemPresed = ShortcutItemPresed + (int)Keys.Alt;
             }
             if (e.Shift) {
-                ShortcutItemPresed = ShortcutItemPresed + 65536;
+                ShortcutItemPresed = ShortcutItemPresed + (int)Keys.Shift;
             }
             if (this.barBtDelete.Enabled && ShortcutItemPresed == (int)this.barBtDelete.ItemShortcut.Key) {
                 DevExpress.XtraBars.ItemClickEventArgs e1 = new DevExpress.XtraBars.ItemClickEventArgs(this.barBtDelete, null);
@@ -2133,9 +2126,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
             if (trLeft.Focused == false) {
                 trLeft.Focus();
             }
-            int key = (int)Keys.Control;
-            key += (int)Keys.F;
-            if (ShortcutItemPresed == key) {
+            if (ShortcutItemPresed == (int)(Keys.Control | Keys.F)) {
                 FindClick = true;
                 this.panelControl1.Visible = true;
                 this.searchNodes.Clear();
@@ -2225,7 +2216,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                 return;
             }
             if (this.ExcelApp.Workbooks.Count > 0) {
-                if ((int)obdelixExcelUtils.Application.appVersion > 14) { // 2013 не скрываем форму в просмотре
+                if (obdelixExcelUtils.Application.appVersion > ExcelVersion.EXCEL_2010) { // 2013 не скрываем форму в просмотре
                     return;
                 }
                 if (!this.maintenanceItemVisible && this.Visible) {
@@ -2307,7 +2298,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
             if (this.ExcelApp == null) {
                 return;
             }
-            if ((int)obdelixExcelUtils.Application.appVersion > 14) {
+            if (obdelixExcelUtils.Application.appVersion > ExcelVersion.EXCEL_2010) {
                 if (!(this.Visible)) {
                     return;
                 }
@@ -2358,7 +2349,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
                 return;
             }
             this.NameDeleteWorkbook = Wb.Name;
-            if ((int)obdelixExcelUtils.Application.appVersion > 14) {
+            if (obdelixExcelUtils.Application.appVersion > ExcelVersion.EXCEL_2010) {
                 if (this.Parent is WBManagerForm) {
                     (this.Parent as WBManagerForm).SaveSetings();
                 }

@@ -552,7 +552,7 @@ namespace ObroVik.AddIns.xlWorkbookManager {
         }
 
         private void barBtOpen_ItemClick(object sender, ItemClickEventArgs e) {
-            bool screenUpdating = (int)ObroVik.AddIns.Common.XL.obdelixExcelUtils.Application.appVersion <= 14;
+            bool screenUpdating = ObroVik.AddIns.Common.XL.obdelixExcelUtils.Application.appVersion <= ObroVik.AddIns.Common.XL.ExcelVersion.EXCEL_2010;
             if (screenUpdating) {
                 excelApp.ScreenUpdating = false;
             }
