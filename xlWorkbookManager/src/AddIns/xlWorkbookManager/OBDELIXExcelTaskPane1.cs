@@ -548,9 +548,9 @@ namespace ObroVik.AddIns.xlWorkbookManager
 			barManager1.DockControls.Add(this.barDockControlBottom);
 			barManager1.DockControls.Add(this.barDockControlLeft);
 			barManager1.DockControls.Add(this.barDockControlRight);
-			barManager1.DockControls.Add((DevExpress.XtraBars.BarDockControl)this.headerBarDockControl);
-			barManager1.Form = (Control)this;
-			barManager1.Images = (object)this.imageList2;
+			barManager1.DockControls.Add(this.headerBarDockControl);
+			barManager1.Form = this;
+			barManager1.Images = this.imageList2;
 			barManager1.Items.AddRange(new DevExpress.XtraBars.BarItem[] {this.barBtNew, this.barBtOpen, this.barBtSave, this.barBtRefresh, this.barBtRename, this.barBtDelete, this.barBtDeleteClose, this.barBtSortAZ, this.barBtSortZA, this.miNewWBook, this.miWSheet, this.miChart, this.miMacros, this.miMacrosInt, this.miDialog, this.saveAsExecute, this.barBtnPageSetup, this.barBtnPrint, this.barButtonItem7, this.barButtonItem8, this.barBtVeryHidden, this.barBtnCloseWbook, this.barSubItem1, this.barBtn1});
 			// MaxItemId keeps new item IDs from clashing with the fixed Id values set in
 			// ControlsBarMenu.
@@ -683,27 +683,27 @@ namespace ObroVik.AddIns.xlWorkbookManager
 								// Items in Sheets can be worksheets, charts or dialog sheets. Each
 								// type is tested separately, and the name is read by late binding
 								// because there is no shared typed interface for it.
-								object SheetIndex = sheets[j];
-								if (SheetIndex != null)
+								object sheet = sheets[j];
+								if (sheet != null)
 								{
 									try
 									{
-										string sheetname = (string)SheetIndex.GetType().InvokeMember("Name", BindingFlags.GetProperty, null, SheetIndex, null);
+										string sheetname = (string)sheet.GetType().InvokeMember("Name", BindingFlags.GetProperty, null, sheet, null);
 										TreeListNode si = null;
-										if (SheetIndex is Excel._Worksheet)
+										if (sheet is Excel._Worksheet)
 										{
 											si = trLeft.AppendNode(new object[] { sheetname, null, null }, curNode);
 
-											Excel.XlSheetType sheetType = ((Excel._Worksheet)SheetIndex).Type;
-											switch ((int)sheetType)
+											Excel.XlSheetType sheetType = ((Excel._Worksheet)sheet).Type;
+											switch (sheetType)
 											{
-												case (int)Excel.XlSheetType.xlWorksheet:
+												case Excel.XlSheetType.xlWorksheet:
 													si.StateImageIndex = 1;
 													break;
-												case (int)Excel.XlSheetType.xlExcel4MacroSheet:
+												case Excel.XlSheetType.xlExcel4MacroSheet:
 													si.StateImageIndex = 2;
 													break;
-												case (int)Excel.XlSheetType.xlExcel4IntlMacroSheet:
+												case Excel.XlSheetType.xlExcel4IntlMacroSheet:
 													si.StateImageIndex = 2;
 													break;
 												default:
@@ -713,42 +713,42 @@ namespace ObroVik.AddIns.xlWorkbookManager
 											// The label suffix and the tag are set together.
 											// GetNodeSheetName and the hide and unhide handlers
 											// depend on both of them agreeing.
-											if (((Excel._Worksheet)SheetIndex).Visible == Excel.XlSheetVisibility.xlSheetHidden)
+											if (((Excel._Worksheet)sheet).Visible == Excel.XlSheetVisibility.xlSheetHidden)
 											{
 												si.Tag = Hidden;
 												si.SetValue(0, si.GetValue(0).ToString() + " [Hidden]");
 											}
-											if (((Excel._Worksheet)SheetIndex).Visible == Excel.XlSheetVisibility.xlSheetVeryHidden)
+											if (((Excel._Worksheet)sheet).Visible == Excel.XlSheetVisibility.xlSheetVeryHidden)
 											{
 												si.Tag = HiddenVery;
 												si.SetValue(0, si.GetValue(0).ToString() + " [VeryHidden]");
 											}
 										}
-										if (SheetIndex is Excel._Chart)
+										if (sheet is Excel._Chart)
 										{
 											si = trLeft.AppendNode(new object[] { sheetname, null, null }, curNode);
 											si.StateImageIndex = 3;
-											if (((Excel._Chart)SheetIndex).Visible == Excel.XlSheetVisibility.xlSheetHidden)
+											if (((Excel._Chart)sheet).Visible == Excel.XlSheetVisibility.xlSheetHidden)
 											{
 												si.Tag = Hidden;
 												si.SetValue(0, si.GetValue(0).ToString() + " [Hidden]");
 											}
-											if (((Excel._Chart)SheetIndex).Visible == Excel.XlSheetVisibility.xlSheetVeryHidden)
+											if (((Excel._Chart)sheet).Visible == Excel.XlSheetVisibility.xlSheetVeryHidden)
 											{
 												si.Tag = HiddenVery;
 												si.SetValue(0, si.GetValue(0).ToString() + " [VeryHidden]");
 											}
 										}
-										if (SheetIndex is Excel.DialogSheet)
+										if (sheet is Excel.DialogSheet)
 										{
 											si = trLeft.AppendNode(new object[] { sheetname, null, null }, curNode);
 											si.StateImageIndex = 4;
-											if (((Excel.DialogSheet)SheetIndex).Visible == Excel.XlSheetVisibility.xlSheetHidden)
+											if (((Excel.DialogSheet)sheet).Visible == Excel.XlSheetVisibility.xlSheetHidden)
 											{
 												si.Tag = Hidden;
 												si.SetValue(0, si.GetValue(0).ToString() + " [Hidden]");
 											}
-											if (((Excel.DialogSheet)SheetIndex).Visible == Excel.XlSheetVisibility.xlSheetVeryHidden)
+											if (((Excel.DialogSheet)sheet).Visible == Excel.XlSheetVisibility.xlSheetVeryHidden)
 											{
 												si.Tag = HiddenVery;
 												si.SetValue(0, si.GetValue(0).ToString() + " [VeryHidden]");
@@ -757,7 +757,7 @@ namespace ObroVik.AddIns.xlWorkbookManager
 									}
 									finally
 									{
-										ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(SheetIndex);
+										ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(sheet);
 									}
 								}
 
@@ -855,7 +855,7 @@ namespace ObroVik.AddIns.xlWorkbookManager
 						// The first template found reuses the placeholder item "#" at index 6 of
 						// mnuNew, and later templates are added as new items. If no template is
 						// found, the placeholder is removed.
-						bbi = ((BarItemLinkReadOnlyCollection)mnuNew.ItemLinks)[6].Item as BarButtonItem;
+						bbi = mnuNew.ItemLinks[6].Item as BarButtonItem;
 					}
 					else
 					{
@@ -880,7 +880,7 @@ namespace ObroVik.AddIns.xlWorkbookManager
 				{
 					if (needReplace)
 					{
-						bbi = ((BarItemLinkReadOnlyCollection)mnuNew.ItemLinks)[6].Item as BarButtonItem;
+						bbi = mnuNew.ItemLinks[6].Item as BarButtonItem;
 					}
 					else
 					{
@@ -900,7 +900,7 @@ namespace ObroVik.AddIns.xlWorkbookManager
 			}
 			if (needReplace)
 			{
-				mnuNew.RemoveLink(((BarItemLinkReadOnlyCollection)mnuNew.ItemLinks)[6]);
+				mnuNew.RemoveLink(mnuNew.ItemLinks[6]);
 			}
 		}
 
@@ -915,8 +915,8 @@ namespace ObroVik.AddIns.xlWorkbookManager
 			try
 			{
 				BarItem bbi = e.Item;
-				FileInfo checkingXLT = new FileInfo(bbi.Description);
-				if (checkingXLT.Exists)
+				FileInfo file = new FileInfo(bbi.Description);
+				if (file.Exists)
 				{
 					Excel.Workbooks workbooks = ((Excel._Application)ExcelAppObj).Workbooks;
 					if (workbooks != null)
@@ -1340,7 +1340,7 @@ namespace ObroVik.AddIns.xlWorkbookManager
 					}
 					else
 					{
-						er = new ExportResult(workbookName, GetNodeSheetName(childNode).ToString(), "");
+						er = new ExportResult(workbookName, GetNodeSheetName(childNode), "");
 					}
 					this.exportResults.AddResult(er);
 				}
@@ -1865,7 +1865,6 @@ namespace ObroVik.AddIns.xlWorkbookManager
 				{
 					SavedFocused = tl.FocusedNode;
 
-					int saveTopIndex = tl.TopVisibleNodeIndex;
 					// The current multi-selection is kept when the right click lands on a row that
 					// is already selected, so the menu works on all of it.
 					if ((tl.Selection.Count < 1) || (!hi.Node.Selected))
@@ -2020,15 +2019,15 @@ namespace ObroVik.AddIns.xlWorkbookManager
 			{
 				if (SelArray.Count > 1)
 				{
-					int saveWbookIndex = 0;
-					int saveSheetIndex = 0;
+					int selectedWorkbookCount = 0;
+					int sheetGroupCount = 0;
 					int saveParentNodeId = -1;
 					trLeft.Columns[0].OptionsColumn.AllowEdit = false;
 					for (int i = 0; i < SelArray.Count; i++)
 					{
 						if (SelArray[i].Level == 0)
 						{
-							saveWbookIndex += 1;
+							selectedWorkbookCount += 1;
 							foreach (TreeListNode item in SelArray[i].Nodes)
 							{
 								if (item.Tag == Hidden || item.Tag == HiddenVery)
@@ -2057,12 +2056,12 @@ namespace ObroVik.AddIns.xlWorkbookManager
 							// selected.
 							if (saveParentNodeId != SelArray[i].ParentNode.Id)
 							{
-								saveSheetIndex += 1;
+								sheetGroupCount += 1;
 							}
 							saveParentNodeId = SelArray[i].ParentNode.Id;
 						}
 					}
-					if (saveWbookIndex > 1 || saveSheetIndex > 1)
+					if (selectedWorkbookCount > 1 || sheetGroupCount > 1)
 					{
 						EnableAdd = false;
 					}
@@ -2084,7 +2083,7 @@ namespace ObroVik.AddIns.xlWorkbookManager
 			// sheets.
 			for (int i = 6; i < this.mnuNew.ItemLinks.Count; i++)
 			{
-				((BarItemLinkReadOnlyCollection)mnuNew.ItemLinks)[i].Item.Enabled = EnableAdd;
+				mnuNew.ItemLinks[i].Item.Enabled = EnableAdd;
 			}
 		}
 
@@ -2103,7 +2102,7 @@ namespace ObroVik.AddIns.xlWorkbookManager
 		/// </summary>
 		private void SetPosLikeInTree()
 		{
-			object firstSheet = null;
+			object activeSheet = null;
 			Excel._Workbook vBook = ((Excel._Application)ExcelAppObj).ActiveWorkbook;
 			if (vBook != null)
 			{
@@ -2111,8 +2110,8 @@ namespace ObroVik.AddIns.xlWorkbookManager
 				{
 					((Excel._Application)ExcelAppObj).ScreenUpdating = false;
 					string currentBook = vBook.Name;
-					firstSheet = ((Excel._Application)ExcelAppObj).ActiveSheet;
-					string currentSheet = (string)firstSheet.GetType().InvokeMember("Name", BindingFlags.GetProperty, null, firstSheet, null);
+					activeSheet = ((Excel._Application)ExcelAppObj).ActiveSheet;
+					string currentSheet = (string)activeSheet.GetType().InvokeMember("Name", BindingFlags.GetProperty, null, activeSheet, null);
 
 					TreeListNode curWbook = null;
 					TreeListNode curSheet = null;
@@ -2192,14 +2191,14 @@ namespace ObroVik.AddIns.xlWorkbookManager
 					// The active workbook and sheet are looked up again by the names saved at the
 					// start, because moving sheets can change which sheet Excel reports as active.
 					vBook = ((Excel._Application)ExcelAppObj).Workbooks.get_Item(currentBook);
-					firstSheet = vBook.Sheets[currentSheet];
-					firstSheet.GetType().InvokeMember("Activate", BindingFlags.GetProperty, null, firstSheet, null);
+					activeSheet = vBook.Sheets[currentSheet];
+					activeSheet.GetType().InvokeMember("Activate", BindingFlags.GetProperty, null, activeSheet, null);
 				}
 				finally
 				{
-					if (firstSheet != null)
+					if (activeSheet != null)
 					{
-						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(firstSheet);
+						ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(activeSheet);
 					}
 					ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(vBook);
 					((Excel._Application)ExcelAppObj).ScreenUpdating = true;
@@ -2587,12 +2586,12 @@ namespace ObroVik.AddIns.xlWorkbookManager
 
 		private string editName;
 		private string newName;
-		private int index;
+		private int editNodeImageIndex;
 		private TreeListNode editNode;
 
 		/// <summary>
 		/// The editor opens with the bare sheet name, without the suffix, and the node icon is set
-		/// to 7 while editing. The old icon index is kept in index and restored in
+		/// to 7 while editing. The old icon index is kept in editNodeImageIndex and restored in
 		/// trLeft_HiddenEditor.
 		/// </summary>
 		private void trLeft_ShownEditor(object sender, System.EventArgs e)
@@ -2601,7 +2600,7 @@ namespace ObroVik.AddIns.xlWorkbookManager
 			// Rename is disabled while the editor is open and enabled again when it closes.
 			this.barBtRename.Enabled = false;
             editNode = this.trLeft.FocusedNode;
-            index = editNode.StateImageIndex;
+            editNodeImageIndex = editNode.StateImageIndex;
 			editName = this.GetNodeSheetName(editNode);
 			trLeft.ActiveEditor.EditValue = editName;
 			editNode.StateImageIndex = 7;
@@ -2610,7 +2609,7 @@ namespace ObroVik.AddIns.xlWorkbookManager
 		private void trLeft_HiddenEditor(object sender, System.EventArgs e)
 		{
 			this.SetNewName(editNode);
-            editNode.StateImageIndex = index;
+            editNode.StateImageIndex = editNodeImageIndex;
             this.barBtRename.Enabled = true;
 		}
 
@@ -2945,9 +2944,8 @@ namespace ObroVik.AddIns.xlWorkbookManager
 		private void trLeft_DragOver(object sender, DragEventArgs e)
 		{
 			e.Effect = DragDropEffects.None;
-			// The first assignment and target have no effect; the effect returned by
+			// The first assignment has no effect; the effect returned by
 			// GetDragDropEffect is the one that counts.
-			TreeListNode target = trLeft.FocusedNode;
 			TreeListNode dragNode = e.Data.GetData(typeof(TreeListNode)) as TreeListNode;
 			e.Effect = this.GetDragDropEffect(sender as TreeList, dragNode, e.KeyState);
 		}
@@ -2979,24 +2977,22 @@ namespace ObroVik.AddIns.xlWorkbookManager
 				return;
 			}
 			TreeListNode targetNode = e.Node;
-			object drag = e.DragArgs.Data.GetData(typeof(TreeListNode));
 			if (targetNode.Level == 0)
 			{
 				e.ImageIndex = 0;
-				intDropTarget = 0;
+				intDropTarget = (int)DropTarget.AsChild;
 			}
 			else
 			{
-				Point P = e.PtClient;
-				if (P.Y > ((trLeft.CalcHitInfo(e.PtClient).Bounds.Top + trLeft.CalcHitInfo(e.PtClient).Bounds.Bottom) / 2))
+				if (e.PtClient.Y > ((trLeft.CalcHitInfo(e.PtClient).Bounds.Top + trLeft.CalcHitInfo(e.PtClient).Bounds.Bottom) / 2))
 				{
 					e.ImageIndex = 0;
-					intDropTarget = 1;
+					intDropTarget = (int)DropTarget.Above;
 				}
 				if ((e.PtClient.Y < ((trLeft.CalcHitInfo(e.PtClient).Bounds.Top + trLeft.CalcHitInfo(e.PtClient).Bounds.Bottom) / 2)))
 				{
 					e.ImageIndex = 0;
-					intDropTarget = 2;
+					intDropTarget = (int)DropTarget.Below;
 				}
 			}
 			dropTarget = (DropTarget)intDropTarget;
@@ -3132,7 +3128,7 @@ namespace ObroVik.AddIns.xlWorkbookManager
 						TreeListNode Item = trLeft.FocusedNode;
 						Excel._Workbook workbook = null;
 						Excel.Sheets sheets = null;
-						object nameItem = null;
+						object sheet = null;
 						Excel.Workbooks workbooks = ((Excel._Application)ExcelAppObj).Workbooks;
 						if (workbooks != null)
 						{
@@ -3147,16 +3143,16 @@ namespace ObroVik.AddIns.xlWorkbookManager
 									case 1:
 										workbook = workbooks.get_Item(Item.ParentNode.GetValue(0).ToString());
 										sheets = workbook.Sheets;
-										nameItem = sheets[GetNodeSheetName(Item)];
-										nameItem.GetType().InvokeMember("Activate", BindingFlags.InvokeMethod, null, nameItem, null);
+										sheet = sheets[GetNodeSheetName(Item)];
+										sheet.GetType().InvokeMember("Activate", BindingFlags.InvokeMethod, null, sheet, null);
 										break;
 								}
 							}
 							finally
 							{
-								if (nameItem != null)
+								if (sheet != null)
 								{
-									ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(nameItem);
+									ObroVik.AddIns.Common.obdelixUtils.ReleaseComObject(sheet);
 								}
 								if (sheets != null)
 								{
@@ -3230,8 +3226,7 @@ namespace ObroVik.AddIns.xlWorkbookManager
 		/// </summary>
 		private void OBDELIXExcelTaskPane1_OBDELIXSplitterMove(object sender, ObroVik.XL.OBDELIXExcelTaskPane.OBDELIXSplitterMoveEventArgs e)
 		{
-			Size size = e.NewRegionSize;
-			if (size.Width < 300)
+			if (e.NewRegionSize.Width < 300)
 			{
 				if ((this.Width - e.NewRegionSize.Width) > 0)
 				{
@@ -3335,18 +3330,18 @@ namespace ObroVik.AddIns.xlWorkbookManager
 
 		private void trLeft_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
-			switch ((int)e.KeyCode)
+			switch (e.KeyCode)
 			{
-				case (int)Keys.Up:
-				case (int)Keys.Down:
-				case (int)Keys.Home:
-				case (int)Keys.End:
+				case Keys.Up:
+				case Keys.Down:
+				case Keys.Home:
+				case Keys.End:
 					FocusedNodeChanged();
 					break;
 			}
 			if (!e.Control)
 			{
-				if (((int)e.KeyCode == (int)Keys.PageUp) || ((int)e.KeyCode == (int)Keys.PageDown))
+				if ((e.KeyCode == Keys.PageUp) || (e.KeyCode == Keys.PageDown))
 				{
 					FocusedNodeChanged();
 				}
